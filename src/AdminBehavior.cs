@@ -1,3 +1,4 @@
+using DG.Tweening;
 using Norvitia;
 using Prime31;
 using System;
@@ -103,6 +104,8 @@ public class AdminBehavior : NorvitiaMonoBehaviour
         Globals.norvitiaAccountsBehavior.CallbackGameplayHasBeenFetched = CallbackForGameplaySaveFetched;
         Globals.norvitiaAccountsBehavior.CallbackBeforeGameplayHasBeenFetched = CallbackBeforeGameplayHasBeenFetched;
 
+        SpawnPlatformBehavior();
+
         // firstLaunch is still true here; DelayedStartup clears it, so this event and test group
         // are set on the first run only.
         if (Globals.savegame.firstLaunch)
@@ -193,7 +196,7 @@ public class AdminBehavior : NorvitiaMonoBehaviour
                     // of the four types leaves foundResume false.
                     PuzzleSetup.SudokuType resumeGameType = (PuzzleSetup.SudokuType)Globals.savegame.resumeGameMode;
 
-                    if (resumeGameType == PuzzleSetup.SudokuType.Sudoku && Norvitia.kTools.IsValidString(Globals.savegame.currentClassicGame))
+                    if (resumeGameType == PuzzleSetup.SudokuType.Sudoku9x9 && Norvitia.kTools.IsValidString(Globals.savegame.currentClassicGame))
                     {
                         foundResume = true;
                     }
@@ -540,8 +543,16 @@ public class AdminBehavior : NorvitiaMonoBehaviour
         Globals.Log("Resized window. " + GameCamera.pixelWidth + "x" + GameCamera.pixelHeight);
     }
 	
+    private int lastScreenWidth, lastScreenHeight;
+
     private void UpdateResize()
     {
+        if (lastScreenWidth > 0 && (lastScreenWidth != Screen.width || lastScreenHeight != Screen.height))
+        {
+            ResizedWindow();
+        }
+        lastScreenWidth = Screen.width;
+        lastScreenHeight = Screen.height;
     }
 
     private void OnOnlineOptionsReturn(bool success)

@@ -681,6 +681,8 @@ public class GameBehavior : NorvitiaMonoBehaviour
         }
     }
 
+    public enum saves { won = 0, completed = 1 }
+
     public BitStore GetCurrentBitStore(int starNo = 0)
     {
         if (puzzleSetup.levelSet == 0)
@@ -1976,7 +1978,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             return;
         }
 
-        if (dragState == KxInputComboWindow.DRAG_STATE.MOVE)
+        if (dragState == KxInputComboWindow.DRAG_STATE.UPDATE)
         {
             if (currentCombinationWindow != null)
             {

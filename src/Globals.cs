@@ -198,7 +198,7 @@ public static class Globals
         return string.Empty;
     }
 
-    public static Vector3 GetMousePosition(float customZ)
+    public static Vector3 GetMousePosition(float customZ = 0)
     {
         return adminBehavior.tkCamera.GetComponent<Camera>().ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, customZ));
     }

@@ -26,7 +26,8 @@ public class MenuAdminBehavior : NorvitiaMonoBehaviour {
         Connect,
         Credits,
         Upgrade,
-        NorvitiaAccounts
+        NorvitiaAccounts,
+        Disabled
     };
     
     public Transform MainMenu;

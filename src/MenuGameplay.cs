@@ -542,6 +542,8 @@ public class MenuGameplay : MenuBaseBehavior {
 
 	void ButtonShowWordokuWord()
 	{
+		Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.YES_NO, Globals.textManager.GetText("ASK GET HINT"), 
+			Globals.textManager.GetText("YES"), Globals.textManager.GetText("NO"), OnGetWordokuAnswer);
 	}
 	
 	void OnGetWordokuAnswer(MessageBoxBehaviour.MSGBOX_RESULT result)

@@ -61,7 +61,7 @@ public class MessageBoxBehaviour : MonoBehaviour
 	/// as given. Calling Show while the box is already visible only swaps contents and buttons and
 	/// skips the scale-in and fade.
 	/// </summary>
-	public void Show( MSGBOX_TYPE theType, string message, string buttonOKConfirm, string buttonCancel, Action<MSGBOX_RESULT> doOnComplete, Action onClickedOutsideButtons = null, bool dontCloseOnClick = false )
+	public void Show( MSGBOX_TYPE theType, string message, string buttonOKConfirm = "", string buttonCancel = "", Action<MSGBOX_RESULT> doOnComplete = null, Action onClickedOutsideButtons = null, bool dontCloseOnClick = false )
 	{
 		this.MsgBoxType							= theType;
 		this.OnComplete							= doOnComplete;

@@ -121,7 +121,7 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	private void Start()
 	{
-		RequestURL = Globals.GetHttpsUrl(OnlineOptions.torvadexAccAddress);
+		RequestURL = Globals.GetHttpsUrl(OnlineOptions.krxAccAddress);
 		if (!kTools.IsValidString(RequestURL, 3))
 		{
 			RequestURL = Globals.GetHttpsUrl("https://accounts.example/api/Accounts");
@@ -141,7 +141,7 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	public void Init()
 	{
-		if (OnlineOptions.torvadexAccEnabled == 0)
+		if (OnlineOptions.krxAccEnabled == 0)
 		{
 			return;
 		}
@@ -326,10 +326,15 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	public void ServerResetProgress()
 	{
+		if (hasAccount)
+		{
+			SendRequest(string.Empty, NorvitiaCommon.RequestType.ResetProgress);
+		}
 	}
 
 	private void ResetProgress()
 	{
+		ServerResetProgress();
 	}
 
 	private void RemoveAccountFromThisDevice()
@@ -664,7 +669,7 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	private void SendRequest(string dataString, NorvitiaCommon.RequestType reqType, string theEmail = null, string thePwd = null, string deviceId = null)
 	{
-		if (OnlineOptions.torvadexAccEnabled == 0)
+		if (OnlineOptions.krxAccEnabled == 0)
 		{
 			return;
 		}

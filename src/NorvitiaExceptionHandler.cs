@@ -55,7 +55,7 @@ public class NorvitiaExceptionHandler : MonoBehaviour {
         Application.logMessageReceived -= HandleLog;
     }
 
-    public void CrashLog(string error, string stackTrace) {
+    public void CrashLog(string error, string stackTrace = "") {
         HandleLog(error, stackTrace, LogType.Exception);
     }
 

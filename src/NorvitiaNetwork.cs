@@ -366,6 +366,7 @@ public class NorvitiaNetwork : MonoBehaviour
             if (!string.IsNullOrEmpty(optionsString))
             {
                 OnlineOptions.ProcessText(optionsString);
+                Globals.adminBehavior.SendMessage("OnOnlineOptionsReturn", true);
             }
 
             // OnlineOptions

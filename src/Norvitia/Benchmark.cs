@@ -26,7 +26,7 @@ namespace Norvitia
 		{
             timer.Stop();
             // Logs the elapsed TimeSpan each time Dispose is called.
-            Debug.Log (benchmarkName + " " + timer.Elapsed);
+            UnityEngine.Debug.Log (benchmarkName + " " + timer.Elapsed);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SudokuGame.Scripts;
 
 namespace Norvitia
 {

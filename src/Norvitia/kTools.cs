@@ -109,7 +109,7 @@ namespace Norvitia
 		/// <summary>
 		/// Any failure, including null, bad format or overflow, yields defaultValue.
 		/// </summary>
-		public static int TryParseInt( string str, int defaultValue )
+		public static int TryParseInt( string str, int defaultValue = 0 )
 		{
 			try
 			{

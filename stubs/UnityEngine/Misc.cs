@@ -1,0 +1,250 @@
+// Stand-in for the Unity engine: Camera, colliders and Physics (no physics: a ray never hits), renderers,
+// materials and textures (no drawing), Resources/TextAsset (files under <program folder>/Resources) and the
+// inspector attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public float orthographicSize = 5f;
+        public bool orthographic = true;
+        public float fieldOfView = 60f;
+        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float depth;
+        public int cullingMask = -1;
+        public Color backgroundColor = Color.black;
+        public Rect rect = new Rect(0, 0, 1, 1);
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
+        public float aspect => (float)Screen.width / Screen.height;
+
+        /// <summary>The enabled camera tagged "MainCamera" (else the first enabled camera).</summary>
+        public static Camera main
+        {
+            get
+            {
+                Camera[] all = allCameras;
+                return all.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? all.FirstOrDefault();
+            }
+        }
+        public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
+
+        /// <summary>One world unit per pixel, the screen centre at the camera's position.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 p) =>
+            transform.position + new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, p.z);
+        public Vector3 WorldToScreenPoint(Vector3 w)
+        {
+            Vector3 d = w - transform.position;
+            return new Vector3(d.x + Screen.width / 2f, d.y + Screen.height / 2f, d.z);
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+    }
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+    }
+
+    public struct RaycastHit
+    {
+        public Collider collider => null;
+        public Transform transform => null;
+        public Vector3 point { get; set; }
+        public float distance { get; set; }
+    }
+
+    /// <summary>No physics here: nothing is ever hit.</summary>
+    public static class Physics
+    {
+        public static bool Raycast(Vector3 origin, Vector3 direction) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        { hitInfo = default; return false; }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) =>
+            new RaycastHit[0];
+    }
+
+    public class Renderer : Component
+    {
+        Material mat;
+        public bool enabled { get; set; } = true;
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public Material sharedMaterial { get => mat; set => mat = value; }
+        public Material material { get => mat ??= new Material(); set => mat = value; }
+        public Material[] materials { get => new[] { material }; set => mat = value?.FirstOrDefault(); }
+        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
+    }
+    public class MeshRenderer : Renderer { }
+
+    public class Material : Object
+    {
+        public Material() { }
+        public Material(Material source) { mainTexture = source?.mainTexture; color = source?.color ?? Color.white; }
+        public Texture mainTexture { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    /// <summary>Holds the encoded image bytes; LoadImage reads the size from a PNG or JPEG header.</summary>
+    public class Texture2D : Texture
+    {
+        byte[] data = new byte[0];
+        public TextureFormat format { get; }
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        { this.width = width; this.height = height; format = textureFormat; }
+
+        public bool LoadImage(byte[] bytes) => LoadImage(bytes, false);
+        public bool LoadImage(byte[] bytes, bool markNonReadable)
+        {
+            if (bytes == null || !ImageSize(bytes, out int w, out int h)) return false;
+            data = (byte[])bytes.Clone();
+            width = w; height = h;
+            return true;
+        }
+        public bool Resize(int width, int height) { this.width = width; this.height = height; return true; }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
+        public byte[] EncodeToPNG() => data;
+
+        static bool ImageSize(byte[] b, out int w, out int h)
+        {
+            w = h = 0;
+            if (b.Length >= 24 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G')
+            {
+                w = b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19];
+                h = b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23];
+                return w > 0 && h > 0;
+            }
+            if (b.Length < 4 || b[0] != 0xFF || b[1] != 0xD8) return false;
+            for (int i = 2; i + 8 < b.Length;)
+            {
+                if (b[i] != 0xFF) { i++; continue; }
+                byte m = b[i + 1];
+                if (m == 0xD8 || m == 0x01 || (m >= 0xD0 && m <= 0xD7) || m == 0xFF) { i += m == 0xFF ? 1 : 2; continue; }
+                int len = b[i + 2] << 8 | b[i + 3];
+                if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC)
+                {
+                    h = b[i + 5] << 8 | b[i + 6];
+                    w = b[i + 7] << 8 | b[i + 8];
+                    return w > 0 && h > 0;
+                }
+                i += 2 + len;
+            }
+            return false;
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] data;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(string name, byte[] data) { this.name = name; this.data = data; }
+        public byte[] bytes => data;
+        /// <summary>The file as UTF-8, as stored (line endings untouched; a leading byte-order mark dropped).</summary>
+        public string text
+        {
+            get
+            {
+                string s = Encoding.UTF8.GetString(data);
+                return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
+            }
+        }
+        public override string ToString() => text;
+    }
+
+    /// <summary>Assets given by the host (EngineHost.AddResource), else text files under
+    /// &lt;program folder&gt;/Resources/&lt;path&gt;.txt (or .bytes, .json, ...), read raw; missing gives null.</summary>
+    public static class Resources
+    {
+        internal static readonly Dictionary<string, Object> added = new Dictionary<string, Object>();
+        static readonly string[] textExtensions = { ".txt", ".bytes", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (path == null) return null;
+            if (added.TryGetValue(path, out Object o) && o && systemTypeInstance.IsInstanceOfType(o)) return o;
+            if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
+            string file = FindFile(path);
+            return file == null ? null : new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
+        }
+        public static AsyncOperation UnloadUnusedAssets() => AsyncOperation.Done();
+        public static void UnloadAsset(Object assetToUnload) { }
+
+        static string FindFile(string path)
+        {
+            string dir = Path.Combine(AppContext.BaseDirectory, "Resources");
+            string[] parts = path.Replace('\\', '/').Split('/', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return null;
+            for (int i = 0; i < parts.Length - 1; i++)
+            {
+                if (!Directory.Exists(dir)) return null;
+                string exact = Path.Combine(dir, parts[i]);
+                dir = Directory.Exists(exact) ? exact
+                    : Directory.GetDirectories(dir).FirstOrDefault(d => string.Equals(Path.GetFileName(d), parts[i], StringComparison.OrdinalIgnoreCase));
+                if (dir == null) return null;
+            }
+            if (!Directory.Exists(dir)) return null;
+            string last = parts[parts.Length - 1];
+            foreach (string ext in textExtensions)
+                if (File.Exists(Path.Combine(dir, last + ext))) return Path.Combine(dir, last + ext);
+            return Directory.GetFiles(dir).FirstOrDefault(f =>
+                string.Equals(Path.GetFileNameWithoutExtension(f), last, StringComparison.OrdinalIgnoreCase)
+                && textExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()));
+        }
+    }
+
+    // ---- attributes (no effect here, except RequireComponent in AddComponent) ----
+    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute
+    { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
+        { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for 2D Toolkit's text mesh: holds the text and its settings; no mesh is built.
+// Size estimates assume 20 units per character wide and 30 units per line high.
+using UnityEngine;
+
+public class tk2dTextMesh : MonoBehaviour
+{
+    public const float CharWidth = 20f;
+    public const float LineHeight = 30f;
+
+    public string text = string.Empty;
+    public Color color = Color.white;
+    public Vector3 scale = Vector3.one;
+    public int maxChars = 16;
+
+    Transform cachedTransform;
+
+    /// <summary>Project addition: the cached Transform of this text.</summary>
+    public Transform transK
+    {
+        get
+        {
+            if (cachedTransform == null)
+                cachedTransform = transform;
+            return cachedTransform;
+        }
+    }
+
+    /// <summary>Nothing to build; the text is read as it is.</summary>
+    public void Commit()
+    {
+    }
+
+    /// <summary>Width from the longest line, height from the line count, times scale.</summary>
+    public Bounds GetEstimatedMeshBoundsForString(string str)
+    {
+        string[] lines = (str ?? string.Empty).Split('\n');
+        int longest = 0;
+        foreach (string line in lines)
+        {
+            if (line.Length > longest)
+                longest = line.Length;
+        }
+        Vector3 size = new Vector3(longest * CharWidth * scale.x, lines.Length * LineHeight * scale.y, 0f);
+        return new Bounds(Vector3.zero, size);
+    }
+}

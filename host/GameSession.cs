@@ -22,6 +22,8 @@ public sealed class HostOptions
     /// <summary>Base URL every WWW request is sent to; null or empty = offline.</summary>
     public string ServerUrl;
     public int Width = 640, Height = 960;
+    /// <summary>Where to copy every log line of the game as it comes (null: nowhere).</summary>
+    public TextWriter LogTo;
 }
 
 public sealed class GameSession
@@ -49,7 +51,7 @@ public sealed class GameSession
         EngineHost.DataPath = Path.GetFullPath(options.DataPath);
         EngineHost.ServerUrl = string.IsNullOrEmpty(options.ServerUrl) ? null : options.ServerUrl;
         EngineHost.Platform = PlatformOf(options.Platform);
-        Screen.SetResolution(options.Width, options.Height, false);
+        UnityEngine.Screen.SetResolution(options.Width, options.Height, false);
         StaticReset.Run(typeof(AdminBehavior).Assembly);   // after the settings: the game's statics may read them
         EngineHost.LogSink = session.OnLog;
         SceneBuilder.Register();
@@ -73,6 +75,7 @@ public sealed class GameSession
     void OnLog(string line)
     {
         Log.Add(line);
+        Options.LogTo?.WriteLine("log: " + line);
         if (line.StartsWith("Exception:") || line.StartsWith("Error:")) Errors.Add(line);
     }
 
@@ -120,14 +123,14 @@ public sealed class GameSession
                     return null;
                 case "type" when rest.Length > 0: return Type(rest);
                 case "wait" when a.Length == 2: EngineHost.RunFor(Float(a[1])); return null;
-                case "pause" when a.Length == 1: SendToAll("OnApplicationPause", true); IsPaused = true; return null;
+                case "pause" when a.Length == 1: EngineHost.ApplicationPause(true); IsPaused = true; return null;
                 case "resume" when a.Length == 1:
                     if (!IsPaused) return "the game is not paused";
                     IsPaused = false;
-                    SendToAll("OnApplicationPause", false);
+                    EngineHost.ApplicationPause(false);
                     Settle(1f);
                     return null;
-                case "resize" when a.Length == 3: Screen.SetResolution(Int(a[1]), Int(a[2]), false); Settle(1f); return null;
+                case "resize" when a.Length == 3: UnityEngine.Screen.SetResolution(Int(a[1]), Int(a[2]), false); Settle(1f); return null;
                 case "cloud" when a.Length == 1:
                     CloudKeyValueStore.ChangedExternally(new List<object> { "save" });
                     Settle(1f);
@@ -205,6 +208,8 @@ public sealed class GameSession
     {
         var input = BoardInput();
         if (input == null) return "no board on the screen";
+        string covered = CoveredBy(input);
+        if (covered != null) return "covered by " + covered + ": the board";
         HelperBoardStretch board = Globals.gameBehavior.puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Sudoku6x6
             ? Globals.gameBehavior.helperBoardStretch6 : Globals.gameBehavior.helperBoardStretch9;
         int w = Globals.gameBehavior.puzzleSetup.width, h = Globals.gameBehavior.puzzleSetup.height;
@@ -227,7 +232,7 @@ public sealed class GameSession
         var input = BoardInput();
         var window = UnityEngine.Object.FindObjectsOfType<CombinationWindowBehavior>().FirstOrDefault(w => w.isShown);
         if (input == null || window == null) return "no combinations window on the screen (hold a killer cell first)";
-        Vector3 start = ToScreen(window.transform.position);
+        Vector3 start = Globals.adminBehavior.GameCamera.WorldToScreenPoint(window.transform.position);
         EngineHost.MouseDown(start, input);
         EngineHost.Frame();
         for (int step = 1; step <= 4; step++)
@@ -247,24 +252,10 @@ public sealed class GameSession
         return input != null ? input.gameObject : null;
     }
 
-    /// <summary>The inverse of Camera.ScreenToWorldPoint (one world unit is one pixel, the camera at the centre).</summary>
-    static Vector3 ToScreen(Vector3 world)
-    {
-        Vector3 cam = Globals.adminBehavior.GameCamera.transform.position;
-        return new Vector3(world.x - cam.x + Screen.width / 2f, world.y - cam.y + Screen.height / 2f, 0f);
-    }
-
     /// <summary>Closing the window: OnApplicationQuit to every script, the save written, the program ends.</summary>
     public void Quit()
     {
         Application.Quit();
-    }
-
-    static void SendToAll(string message, object value)
-    {
-        var objects = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Select(m => m.gameObject).Distinct().ToList();
-        foreach (GameObject go in objects)
-            if (go) go.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
     }
 
     #endregion
@@ -272,16 +263,24 @@ public sealed class GameSession
     #region Frames
 
     /// <summary>Runs at least min seconds of game time, then on while a menu transition runs, the win window opens or
-    /// busy() holds, up to max seconds in all.</summary>
+    /// busy() holds, up to max seconds in all; while a web request is out, frames follow the clock (as on a device)
+    /// for up to 30 s.</summary>
     public void Settle(float min, float max = 10f, Func<bool> busy = null)
     {
         EngineHost.RunFor(min);
         float waited = min;
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!HasQuit && EngineHost.PendingRequests > 0 && clock.Elapsed.TotalSeconds < 30)
+        {
+            System.Threading.Thread.Sleep(15);
+            EngineHost.Frame();
+        }
         while (waited < max && !HasQuit && (Busy() || (busy != null && busy())))
         {
             EngineHost.RunFor(0.1f);
             waited += 0.1f;
         }
+        if (EngineHost.PendingRequests == 0) EngineHost.RunFor(0.2f);   // the coroutines that read the answers
     }
 
     static bool Busy()
@@ -302,19 +301,11 @@ public sealed class GameSession
     internal static IEnumerable<tk2dUIToggleButton> AllToggles() => Scene().SelectMany(g => g.GetComponents<tk2dUIToggleButton>());
     internal static IEnumerable<tk2dUITextInput> AllInputs() => Scene().SelectMany(g => g.GetComponents<tk2dUITextInput>());
 
-    /// <summary>Every object of the scenes (active or not), prefab templates excepted.</summary>
+    /// <summary>Every object of the scenes (active or not), prefab templates and their children excepted.</summary>
     internal static IEnumerable<GameObject> Scene()
     {
-        var roots = new List<GameObject>();
-        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>()) roots.Add(t.root.gameObject);
-        return roots.Distinct().Where(r => r.name != "Prefabs").SelectMany(r => Tree(r.transform)).Select(t => t.gameObject);
-    }
-
-    internal static IEnumerable<Transform> Tree(Transform t)
-    {
-        yield return t;
-        foreach (Transform c in t)
-            foreach (Transform d in Tree(c)) yield return d;
+        var live = new HashSet<GameObject>(EngineHost.AllObjects);
+        return live.Where(g => live.Contains(g.transform.root.gameObject));
     }
 
     /// <summary>Matches an object's name; spawned copies also answer to their prefab's name.</summary>
@@ -412,7 +403,7 @@ static class StaticReset
         catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
         foreach (Type type in types)
         {
-            if (type.ContainsGenericParameters || type.IsInterface) continue;
+            if (type.ContainsGenericParameters || type.IsInterface || type.Name.StartsWith("<")) continue;   // compiler-made: constant data, lambda caches
             FieldInfo[] fields = type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                                      .Where(f => !f.IsLiteral).ToArray();
             if (fields.Length == 0) continue;
@@ -422,6 +413,7 @@ static class StaticReset
                 var kept = fields.Where(f => f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
                 foreach (FieldInfo f in fields.Where(f => !f.IsInitOnly))
                     f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                if (Environment.GetEnvironmentVariable("HOST_DEBUG_RESET") != null) Console.Error.WriteLine("reset " + type.FullName);
                 if (type.TypeInitializer != null) Emit(type, il =>
                 {
                     il.Emit(OpCodes.Ldc_I8, (long)type.TypeInitializer.MethodHandle.GetFunctionPointer());

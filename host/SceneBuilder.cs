@@ -14,8 +14,6 @@ public static class SceneBuilder
     public const string SceneLoad = "Scene Load";
     public const string SceneMain = "Scene Main";
 
-    static Transform prefabs;   // holder of the prefab templates: inactive, so templates never run
-
     public static void Register()
     {
         EngineHost.RegisterScene(SceneLoad, BuildLoad);
@@ -23,6 +21,10 @@ public static class SceneBuilder
     }
 
     #region Where objects sit, what they carry, what starts hidden
+
+    /// <summary>"Type.field" that is the component's own object: a message box is its own panel, so that while hidden its
+    /// Update does not answer Return and Escape.</summary>
+    static readonly HashSet<string> Self = new HashSet<string> { "MessageBoxBehaviour.transMessageBox" };
 
     /// <summary>"Type.field" → the field of the same component whose object holds it (default: the component's own object).</summary>
     static readonly Dictionary<string, string> Under = Map(
@@ -63,7 +65,7 @@ public static class SceneBuilder
         "spriteStar1 spriteStar2 spriteStar1_2 spriteStar2_2 > x",
         "MenuSelectMode: transComboMode transComboDiff spriteComboBlackBack goCheckClassic goCheckMini goCheckWordoku goCheckKiller " +
         "goCheckEasiest goCheckEasier goCheckMedium goCheckHarder goCheckHardest > x",
-        "MenuSelectPack: goPremiumPacks > x",
+        "MenuSelectPack: goBasicPacks goPremiumPacks > x",
         "MenuUpgrade: goWebVersion goUnderground goButtonRestore transButtonCode > x",
         "MenuGoals: goButtonGamecenter > x",
         "MenuSettings: GoGameCenter > x",
@@ -162,6 +164,7 @@ public static class SceneBuilder
     public static void BuildLoad()
     {
         GameObject cam = Obj(null, "CameraGame");
+        cam.tag = "MainCamera";
         var camera = cam.AddComponent<Camera>();
         var tkCamera = cam.AddComponent<tk2dCamera>();
         var load = Obj(null, "LoadAdminBehavior").AddComponent<LoadAdminBehavior>();
@@ -174,9 +177,8 @@ public static class SceneBuilder
     /// <summary>"Scene Main": admin, game, goals, accounts, the pools and the menus. Creation order is Awake order.</summary>
     public static void BuildMain()
     {
-        prefabs = Obj(null, "Prefabs", false).transform;
-
         GameObject cam = Obj(null, "GameCamera");
+        cam.tag = "MainCamera";
         var camera = cam.AddComponent<Camera>();
         var tkCamera = cam.AddComponent<tk2dCamera>();
 
@@ -186,11 +188,11 @@ public static class SceneBuilder
         admin.SceneObject = admin.gameObject;
         admin.norvitiaInterstitial = Obj(admin.transform, "norvitiaInterstitial").AddComponent<NorvitiaAdInterstitial>();
         admin.transNorvitiaInterstitial = Obj(admin.norvitiaInterstitial.transform, "transNorvitiaInterstitial", false).transform;
-        admin.norvitiaInterstitial.MaterialInterstitialAd = NewMaterial();
+        admin.norvitiaInterstitial.MaterialInterstitialAd = new Material();
         Fill(admin.norvitiaInterstitial, admin.transNorvitiaInterstitial);
         admin.norvitiaBanner = Obj(admin.transform, "norvitiaBanner").AddComponent<NorvitiaAdBanner>();
         admin.transNorvitiaBanner = Obj(admin.norvitiaBanner.transform, "transNorvitiaBanner", false).transform;
-        admin.norvitiaBanner.MaterialBannerAd = NewMaterial();
+        admin.norvitiaBanner.MaterialBannerAd = new Material();
         Item(admin.transNorvitiaBanner.gameObject, admin.norvitiaBanner.gameObject, "ButtonNorvitiaBannerAd");
         Fill(admin);
 
@@ -268,6 +270,10 @@ public static class SceneBuilder
                 item.uiItem = item.GetComponent<tk2dUIItem>();
                 break;
             case CombinationWindowBehavior w:
+                // The window reaches left and down from its position (see its VerifyPosition).
+                var box = w.GetComponent<BoxCollider>();
+                box.size = new Vector3(300f, 300f, 1f);
+                box.center = new Vector3(-150f, -150f, 0f);
                 Item(Obj(w.transform, "ButtonCloseCombinationWindow"), w.gameObject, "ButtonCloseCombinationWindow");
                 break;
         }
@@ -334,6 +340,12 @@ public static class SceneBuilder
         bool isObject = t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract);
         if (!isObject || t == typeof(SpawnPool) || t == typeof(Camera) || t == typeof(tk2dCamera)) return null;
 
+        if (Self.Contains(c.GetType().Name + "." + f.Name))
+        {
+            f.SetValue(c, t == typeof(GameObject) ? (object)c.gameObject : c.transform);
+            if (Hidden.Contains(c.GetType().Name + "." + f.Name)) c.gameObject.SetActive(false);
+            return f.GetValue(c);
+        }
         if (t == typeof(tk2dUIItem) && c.GetComponent<tk2dUIItem>() != null)
         {
             // A list item's own tk2d item (level and pack items carry theirs on the same object).
@@ -345,12 +357,11 @@ public static class SceneBuilder
         for (Type k = c.GetType().BaseType; !Under.ContainsKey(key) && k != null && IsGame(k); k = k.BaseType)
             if (Under.ContainsKey(k.Name + "." + f.Name)) key = k.Name + "." + f.Name;
         Transform parent = defaultParent;
-        if (f.Name.StartsWith("prefab"))
-            parent = prefabs;
-        else if (Under.TryGetValue(key, out string holder))
+        if (Under.TryGetValue(key, out string holder))
             parent = ObjectOf(Make(c, Fields(c.GetType()).First(x => x.Name == holder), defaultParent, created)).transform;
 
-        GameObject go = Obj(parent, f.Name, !Hidden.Contains(key));
+        // A prefab is a template outside the scene; the scripts instantiate (or spawn) live copies of it.
+        GameObject go = f.Name.StartsWith("prefab") ? EngineHost.CreatePrefab(f.Name) : Obj(parent, f.Name, !Hidden.Contains(key));
         if (Carries.TryGetValue(key, out Type[] carried))
             foreach (Type ct in carried)
             {
@@ -386,13 +397,6 @@ public static class SceneBuilder
         if (parent != null) go.transform.SetParent(parent, false);
         if (!active) go.SetActive(false);
         return go;
-    }
-
-    static Material NewMaterial()
-    {
-        ConstructorInfo ctor = typeof(Material).GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                                               .OrderBy(k => k.GetParameters().Length).FirstOrDefault();
-        return ctor == null ? null : (Material)ctor.Invoke(new object[ctor.GetParameters().Length]);
     }
 
     #endregion

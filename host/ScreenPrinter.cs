@@ -30,7 +30,7 @@ public static class ScreenPrinter
                 if (menu == admin.NorvitiaAccounts && Globals.norvitiaAccountsBehavior != null)
                     Describe(Globals.norvitiaAccountsBehavior.contentMainWindow, o);
             }
-            if (admin.transBackButton.gameObject.activeInHierarchy)
+            if (admin.transBackButton.gameObject.activeInHierarchy && GameSession.CoveredBy(admin.transBackButton.gameObject) == null)
                 o.AppendLine("back button: press MenuAdminBehavior OnBackButtonPressedGeneral (or key Escape)");
         }
         if (Globals.menuGameplay != null && Globals.menuGameplay.gameObject.activeInHierarchy)
@@ -49,14 +49,17 @@ public static class ScreenPrinter
 
     #region Menus and dialogs
 
-    /// <summary>Texts, buttons, toggles, text fields and list items of the active part of an object tree.</summary>
+    /// <summary>Texts, buttons (with their label), toggles, text fields and list items of the active part of a tree.</summary>
     static void Describe(GameObject root, StringBuilder o)
     {
         var presses = new List<(string target, string method)>();
         var clicks = new List<string>();
         var levels = new List<string>();
         var packs = new List<string>();
-        Walk(root.transform, o, presses, clicks, levels, packs);
+        var labels = new HashSet<tk2dTextMesh>();
+        describing = root;
+        Walk(root.transform, o, presses, clicks, levels, packs, labels, true);
+        Walk(root.transform, o, presses, clicks, levels, packs, labels, false);
         for (int i = 0; i < levels.Count; i += 5)
             o.AppendLine("  " + string.Join("  ", levels.Skip(i).Take(5)));
         if (packs.Count > 0) o.AppendLine("  packs: " + string.Join("  ", packs));
@@ -65,11 +68,26 @@ public static class ScreenPrinter
         if (clicks.Count > 0) o.AppendLine("  click: " + string.Join(" ", clicks));
     }
 
-    static void Walk(Transform t, StringBuilder o, List<(string, string)> presses, List<string> clicks, List<string> levels, List<string> packs)
+    static GameObject describing;
+
+    /// <summary>The first pass only finds the buttons' labels (a text on the button or just under it); the second
+    /// prints the other texts and gathers the buttons and lists.</summary>
+    static void Walk(Transform t, StringBuilder o, List<(string, string)> presses, List<string> clicks, List<string> levels,
+                     List<string> packs, HashSet<tk2dTextMesh> labels, bool findLabels)
     {
         GameObject go = t.gameObject;
-        if (!go.activeInHierarchy || go.GetComponent<MessageBoxBehaviour>() != null || go.GetComponent<KxInput>() != null) return;
+        if (!go.activeInHierarchy || go.GetComponent<KxInput>() != null) return;
+        if (go.GetComponent<MessageBoxBehaviour>() != null && go != describing) return;   // printed as a box of its own
         if (go.GetComponent<NumberButton>() != null) return;   // shown with the board
+        var items = go.GetComponents<tk2dUIItem>();
+        tk2dTextMesh label = items.Length == 0 ? null : go.GetComponent<tk2dTextMesh>()
+            ?? t.Cast<Transform>().Select(c => c.GetComponent<tk2dTextMesh>()).FirstOrDefault(m => m != null && m.gameObject.activeInHierarchy);
+        if (findLabels)
+        {
+            if (label != null && !string.IsNullOrWhiteSpace(label.text)) labels.Add(label);
+            foreach (Transform child in t) Walk(child, o, presses, clicks, levels, packs, labels, true);
+            return;
+        }
         var level = go.GetComponent<SelectLevelItem>();
         if (level != null)
         {
@@ -93,21 +111,28 @@ public static class ScreenPrinter
             return;
         }
         var text = go.GetComponent<tk2dTextMesh>();
-        if (text != null && !string.IsNullOrWhiteSpace(text.text))
+        if (text != null && !labels.Contains(text) && !string.IsNullOrWhiteSpace(text.text) && text != Globals.menuGameplay?.textTime)
             o.AppendLine("  " + go.name + ": " + Clean(text.text));
-        foreach (var item in go.GetComponents<tk2dUIItem>())
+        string caption = label != null && labels.Contains(label) ? "(" + Clean(label.text) + ")" : "";
+        bool covered = GameSession.CoveredBy(go) != null;   // behind a dialog: seen, not pressable
+        foreach (var item in items.Where(i => !covered))
         {
             if (item.sendMessageTarget != null && item.SendMessageOnClickMethodName.Length > 0)
-                presses.Add((item.sendMessageTarget.name, item.SendMessageOnClickMethodName));
+                presses.Add((item.sendMessageTarget.name, item.SendMessageOnClickMethodName + caption));
             else
                 clicks.Add(go.name);
         }
         var toggle = go.GetComponent<tk2dUIToggleButton>();
-        if (toggle != null) clicks.Add(go.name + (toggle.IsOn ? "[on]" : "[off]"));
+        if (toggle != null && !covered) clicks.Add(go.name + (toggle.IsOn ? "[on]" : "[off]"));
+        var window = go.GetComponent<CombinationWindowBehavior>();
+        if (window != null)
+            o.AppendLine("  combinations window at " + Mathf.RoundToInt(t.localPosition.x) + "," + Mathf.RoundToInt(t.localPosition.y) + " (drag <dx> <dy>)");
+        var scroll = go.GetComponent<tk2dUIScrollableArea>();
+        if (scroll != null && scroll.ContentLength > 0) o.AppendLine("  " + go.name + ": scrolled " + Mathf.RoundToInt(scroll.Value * 100) + "%");
         var input = go.GetComponent<tk2dUITextInput>();
-        if (input != null) clicks.Add(go.name + "=\"" + input.Text + "\"");
+        if (input != null && !covered) clicks.Add(go.name + "=\"" + input.Text + "\"");
         foreach (Transform child in t)
-            Walk(child, o, presses, clicks, levels, packs);
+            Walk(child, o, presses, clicks, levels, packs, labels, false);
         if (go == Globals.menuGameplay?.transPuzzleWonMessageContents.gameObject)
         {
             var g = Globals.menuGameplay;

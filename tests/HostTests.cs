@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -129,6 +131,26 @@ namespace Tests
             GameSession again = TestGame.Start(data);
             Assert.False(Globals.savegame.showTime);
             Assert.Contains("toggleShowTime[off]", again.Do("press MainMenu ButtonSettings"));
+        }
+
+        [Fact]
+        public void TheReadmeSessionWinsTheFirstMiniPuzzle()
+        {
+            string readme = File.ReadAllText(FindReadme());
+            int start = readme.IndexOf("    press MainMenu ButtonPlay");
+            string[] commands = readme.Substring(start, readme.IndexOf("\n\n", start) - start).Split('\n');
+            GameSession session = TestGame.Start();
+
+            string screen = session.Do(Array.ConvertAll(commands, c => c.Trim()));
+
+            Assert.Contains("*** puzzle won *** stars: 2 of 2", screen);
+        }
+
+        private static string FindReadme()
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "README.md"))) dir = Path.GetDirectoryName(dir);
+            return Path.Combine(dir, "README.md");
         }
 
         /// <summary>

@@ -59,24 +59,38 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Collider collider => null;
-        public Transform transform => null;
+        public Collider collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
         public Vector3 point { get; set; }
         public float distance { get; set; }
     }
 
-    /// <summary>No physics here: nothing is ever hit.</summary>
+    /// <summary>No physics engine here: a ray hits the first enabled, active BoxCollider (of a layer in the
+    /// mask) whose x/y extent holds the ray's origin, as a ray straight into the 2D screen would.</summary>
     public static class Physics
     {
-        public static bool Raycast(Vector3 origin, Vector3 direction) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) =>
+            Raycast(origin, direction, out RaycastHit _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) =>
+            Raycast(origin, direction, out hitInfo, Mathf.Infinity, -1);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        { hitInfo = default; return false; }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) =>
-            new RaycastHit[0];
+        {
+            hitInfo = default;
+            foreach (GameObject go in EngineHost.AllObjects)
+            {
+                if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
+                foreach (BoxCollider box in go.GetComponents<BoxCollider>())
+                {
+                    Vector3 c = go.transform.position + box.center;
+                    if (box.enabled && Mathf.Abs(origin.x - c.x) <= box.size.x / 2 && Mathf.Abs(origin.y - c.y) <= box.size.y / 2)
+                    {
+                        hitInfo = new RaycastHit { collider = box, point = new Vector3(origin.x, origin.y, c.z) };
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
     }
 
     public class Renderer : Component

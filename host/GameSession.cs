@@ -36,7 +36,7 @@ public sealed class GameSession
     public bool IsPaused { get; private set; }
 
     internal int urlsPrinted, errorsPrinted;
-    internal string notificationsPrinted = "";
+    internal string notificationsPrinted = "", layoutPrinted = "";
     tk2dUITextInput focusedInput;
 
     #region Start
@@ -119,10 +119,11 @@ public sealed class GameSession
                 case "key" when a.Length == 2:
                     if (!Enum.TryParse(a[1], true, out KeyCode key)) return "no such key: " + a[1];
                     EngineHost.PressKey(key);
+                    KeyToBoard(key);
                     Settle(1f);
                     return null;
                 case "type" when rest.Length > 0: return Type(rest);
-                case "wait" when a.Length == 2: EngineHost.RunFor(Float(a[1])); return null;
+                case "wait" when a.Length == 2: RunFor(Float(a[1])); return null;
                 case "pause" when a.Length == 1: EngineHost.ApplicationPause(true); IsPaused = true; return null;
                 case "resume" when a.Length == 1:
                     if (!IsPaused) return "the game is not paused";
@@ -226,14 +227,19 @@ public sealed class GameSession
         return null;
     }
 
-    /// <summary>Drags the killer combinations window by (dx, dy) screen pixels, from its own position.</summary>
+    /// <summary>Drags the killer combinations window by (dx, dy) screen pixels, from the middle of its collider; the
+    /// first half pixel starts the drag (the game moves the window from the second drag event on).</summary>
     string Drag(float dx, float dy)
     {
         var input = BoardInput();
         var window = UnityEngine.Object.FindObjectsOfType<CombinationWindowBehavior>().FirstOrDefault(w => w.isShown);
         if (input == null || window == null) return "no combinations window on the screen (hold a killer cell first)";
-        Vector3 start = Globals.adminBehavior.GameCamera.WorldToScreenPoint(window.transform.position);
+        var box = window.GetComponent<BoxCollider>();
+        Vector3 start = Globals.adminBehavior.GameCamera.WorldToScreenPoint(window.transform.position + (box != null ? box.center : Vector3.zero));
         EngineHost.MouseDown(start, input);
+        EngineHost.Frame();
+        start += new Vector3(0.5f, 0f, 0f);
+        EngineHost.MouseMove(start);
         EngineHost.Frame();
         for (int step = 1; step <= 4; step++)
         {
@@ -243,6 +249,20 @@ public sealed class GameSession
         EngineHost.MouseUp();
         Settle(1f);
         return null;
+    }
+
+    /// <summary>The keyboard's number entry, whose public calls no script of the game makes (the engine's keyboard
+    /// would): arrows step the selected number up (up, right) or down (down, left), letters pick their button in word
+    /// sudoku. Only while the board is on the screen and not covered.</summary>
+    void KeyToBoard(KeyCode key)
+    {
+        GameObject input = BoardInput();
+        if (input == null || CoveredBy(input) != null) return;
+        GameBehavior gb = Globals.gameBehavior;
+        if (key == KeyCode.UpArrow || key == KeyCode.RightArrow) gb.IncreaseSelectedNumber();
+        else if (key == KeyCode.DownArrow || key == KeyCode.LeftArrow) gb.DecreaseSelectedNumber();
+        else if (key >= KeyCode.A && key <= KeyCode.Z && gb.puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Wordoku)
+            gb.PressedLetterInWordoku((char)('a' + (key - KeyCode.A)));
     }
 
     GameObject BoardInput()
@@ -267,7 +287,7 @@ public sealed class GameSession
     /// for up to 30 s.</summary>
     public void Settle(float min, float max = 10f, Func<bool> busy = null)
     {
-        EngineHost.RunFor(min);
+        RunFor(min);
         float waited = min;
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (!HasQuit && EngineHost.PendingRequests > 0 && clock.Elapsed.TotalSeconds < 30)
@@ -277,11 +297,29 @@ public sealed class GameSession
         }
         while (waited < max && !HasQuit && (Busy() || (busy != null && busy())))
         {
-            EngineHost.RunFor(0.1f);
+            RunFor(0.1f);
             waited += 0.1f;
         }
-        if (EngineHost.PendingRequests == 0) EngineHost.RunFor(0.2f);   // the coroutines that read the answers
+        if (EngineHost.PendingRequests == 0) RunFor(0.2f);   // the coroutines that read the answers
     }
+
+    /// <summary>Frames for that much game time. Once a web request has been out for half a second of game time, each
+    /// frame waits its time on the clock, so game time does not run ahead of a reply (a promotion image has 3 s); the
+    /// first half second runs at full speed, so the loopback server's instant reply does not land inside the game's
+    /// own short animations (a message box closes in 0.2 s), which a real network's delay would outlast.</summary>
+    static void RunFor(float seconds)
+    {
+        int frames = Math.Max(1, (int)Math.Ceiling(seconds / EngineHost.FrameTime - 1e-4));
+        for (int i = 0; i < frames; i++)
+        {
+            if (EngineHost.PendingRequests == 0) requestOutSince = -1f;
+            else if (requestOutSince < 0f) requestOutSince = Time.time;
+            else if (Time.time - requestOutSince >= 0.5f) System.Threading.Thread.Sleep((int)(EngineHost.FrameTime * 1000));
+            EngineHost.Frame();
+        }
+    }
+
+    static float requestOutSince = -1f;
 
     static bool Busy()
     {
@@ -317,9 +355,11 @@ public sealed class GameSession
     /// window, the combo lists), or null when the button is not covered.</summary>
     internal static string CoveredBy(GameObject place)
     {
+        // The promotion banner comes up with the win window (MenuGameplay) and is pressed beside it.
+        bool banner = Globals.adminBehavior != null && place.transform.IsChildOf(Globals.adminBehavior.transNorvitiaBanner);
         foreach ((Transform layer, string name) in ModalLayers())
             if (layer != null && layer.gameObject.activeInHierarchy)
-                return place.transform.IsChildOf(layer) ? null : name;
+                return place.transform.IsChildOf(layer) || (banner && layer == Globals.menuGameplay.transPuzzleWonMessage) ? null : name;
         return null;
     }
 

@@ -66,6 +66,9 @@ public static class Program
             session.Quit();
             Console.WriteLine("[the game has quit]");
         }
+        // What the game sent on quitting (its save to the account server) goes out before the process ends.
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (UnityEngine.EngineHost.PendingRequests > 0 && clock.Elapsed.TotalSeconds < 5) System.Threading.Thread.Sleep(15);
         return 0;
     }
 }

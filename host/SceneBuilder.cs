@@ -23,8 +23,8 @@ public static class SceneBuilder
     #region Where objects sit, what they carry, what starts hidden
 
     /// <summary>"Type.field" that is the component's own object: a message box is its own panel, so that while hidden its
-    /// Update does not answer Return and Escape.</summary>
-    static readonly HashSet<string> Self = new HashSet<string> { "MessageBoxBehaviour.transMessageBox" };
+    /// Update does not answer Return and Escape; the combinations window is its own background (Drag moves from it).</summary>
+    static readonly HashSet<string> Self = new HashSet<string> { "MessageBoxBehaviour.transMessageBox", "CombinationWindowBehavior.spriteBackground" };
 
     /// <summary>"Type.field" → the field of the same component whose object holds it (default: the component's own object).</summary>
     static readonly Dictionary<string, string> Under = Map(
@@ -342,7 +342,7 @@ public static class SceneBuilder
 
         if (Self.Contains(c.GetType().Name + "." + f.Name))
         {
-            f.SetValue(c, t == typeof(GameObject) ? (object)c.gameObject : c.transform);
+            f.SetValue(c, t == typeof(GameObject) ? c.gameObject : t == typeof(Transform) ? c.transform : (object)(c.GetComponent(t) ?? c.gameObject.AddComponent(t)));
             if (Hidden.Contains(c.GetType().Name + "." + f.Name)) c.gameObject.SetActive(false);
             return f.GetValue(c);
         }

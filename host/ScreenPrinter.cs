@@ -190,6 +190,9 @@ public static class ScreenPrinter
             s.notificationsPrinted = notes;
             o.AppendLine("[notifications] " + (notes.Length == 0 ? "none scheduled" : notes));
         }
+        NorvitiaPlatform p = Globals.norvitiaPlatform;
+        string layout = p == null ? "" : p.ScreenWidth + "x" + p.ScreenHeight + " " + p.screenVariation + ", visible " + p.ScreenExtendsWidth + "x" + p.ScreenExtendsHeight;
+        if (layout != s.layoutPrinted) o.AppendLine("[screen] " + (s.layoutPrinted = layout));
         for (; s.errorsPrinted < s.Errors.Count; s.errorsPrinted++)
             o.AppendLine("[log] " + s.Errors[s.errorsPrinted].Split('\n')[0]);
         if (s.HasQuit) o.AppendLine("[the game has quit]");
@@ -218,6 +221,8 @@ public static class ScreenPrinter
         if (GameOptions.enableAutoMarkup) head.Append("  [auto notes]");
         if (gb.currentSelectedNumber > 0) head.Append("  selected: " + gb.currentSelectedNumber);
         if (gb.currentSelectedCell.x >= 0) head.Append("  cell: " + (gb.currentSelectedCell.x + 1) + " " + (gb.currentSelectedCell.y + 1));
+        if ((bool)GameSession.Private(gb, "isSelectingCellForReveal")) head.Append("  [tap a cell to reveal]");
+        if (gb.secondStarDisabled) head.Append("  [second star given up]");
         o.AppendLine(head.ToString());
 
         // Cages: a letter per cage, and the sum labels the board shows.
@@ -261,7 +266,7 @@ public static class ScreenPrinter
             .OrderBy(b => b.number)
             .Select(b => "Button" + b.number + "(" + b.textNumber.text + (b.spriteButton.color == Color.red ? "*" : "")
                          + (b.spriteButton.color == Color.green ? "+" : "") + ")");
-        o.AppendLine("  numbers: " + string.Join(" ", buttons) + " ButtonX(erase)   (* selected, + all placed)");
+        o.AppendLine("  numbers: " + string.Join(" ", buttons) + " ButtonX(erase" + (gb.currentSelectedNumber == 0 ? "*" : "") + ")   (* selected, + all placed)");
     }
 
     /// <summary>The keyboard last opened, while it waits for its text.</summary>

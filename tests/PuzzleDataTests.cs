@@ -19,15 +19,12 @@ namespace Tests
         static int[][] PeerLists(int n) => Enumerable.Range(0, n * n).Select(i => Enumerable.Range(0, n * n).Where(j => Peer(n, i, j)).ToArray()).ToArray();
         static readonly int[][] Peers6 = PeerLists(6), Peers9 = PeerLists(9);
         static int Bits(int m) => BitOperations.PopCount((uint)m);
-        static int Low(int m) => BitOperations.TrailingZeroCount(m);
+        static int Low(int m) => BitOperations.TrailingZeroCount(m); // lowest digit in a mask
         static int High(int m) => 31 - BitOperations.LeadingZeroCount((uint)m);
 
         // Each file is checked once; the difficulty test reuses the results (clues or cages per puzzle).
         static readonly Dictionary<string, double> Checked = new Dictionary<string, double>();
-        static double Once(string name, Func<double> check)
-        {
-            lock (Checked) return Checked.TryGetValue(name, out double v) ? v : Checked[name] = check();
-        }
+        static double Once(string name, Func<double> check) { lock (Checked) return Checked.TryGetValue(name, out double v) ? v : Checked[name] = check(); }
 
         static string Read(string name)
         {
@@ -185,11 +182,7 @@ namespace Tests
             if (best < 0) return 1;
             int count = 0;
             for (int d = 1; d <= 9 && count < limit; d++)
-            {
-                int[] next = (int[])m.Clone();
-                next[best] = m[best] & 1 << d;
-                if (next[best] != 0) count += Search(next, cons, limit - count);
-            }
+                if ((m[best] >> d & 1) != 0) { int[] next = (int[])m.Clone(); next[best] = 1 << d; count += Search(next, cons, limit - count); }
             return count;
         }
 
@@ -207,12 +200,10 @@ namespace Tests
                     int once = 0, twice = 0;
                     foreach (int i in unit) { twice |= once & m[i]; once |= m[i]; }
                     if (once != 0x3FE) return false;
-                    foreach (int i in unit)
+                    foreach (int i in unit) // a digit with one place left in the unit goes there
                     {
                         int x = m[i] & once & ~twice;
-                        if (x == 0 || x == m[i]) continue;
-                        if (Bits(x) > 1) return false;
-                        m[i] = x; changed = true;
+                        if (x != 0 && x != m[i]) { if (Bits(x) > 1) return false; m[i] = x; changed = true; }
                     }
                 }
                 foreach (Con c in cons)
@@ -220,12 +211,12 @@ namespace Tests
                     int allowed = c.Sets == null ? 0x3FE : 0, lo = 0, hi = 0;
                     foreach (int set in c.Sets ?? Array.Empty<int>()) // sets every cell can take part in
                     {
-                        int cover = 0; bool ok = true;
-                        foreach (int i in c.Cells) { ok &= (m[i] & set) != 0; cover |= m[i] & set; }
-                        if (ok && cover == set) allowed |= set;
+                        int cover = 0, ok = 1;
+                        foreach (int i in c.Cells) { ok &= (m[i] & set) != 0 ? 1 : 0; cover |= m[i] & set; }
+                        if (ok == 1 && cover == set) allowed |= set;
                     }
                     foreach (int i in c.Cells) { lo += Low(m[i]); hi += High(m[i]); }
-                    foreach (int i in c.Cells)
+                    foreach (int i in c.Cells) // bounds: what the other cells can add at least and at most
                     {
                         int from = Math.Max(1, c.Sum - (hi - High(m[i]))), to = Math.Min(9, c.Sum - (lo - Low(m[i])));
                         int x = from > to ? 0 : m[i] & allowed & ((2 << to) - (1 << from));
@@ -259,8 +250,8 @@ namespace Tests
         {
             foreach (string[] group in Groups)
             {
-                double[] v = group.Select(Check).ToArray();
-                for (int k = 1; k < v.Length; k++) Assert.True(v[k] < v[k - 1], string.Join(" > ", group) + ": " + string.Join(" > ", v));
+                double[] v = group.Select(Check).ToArray(); // e.g. 1_9: 40 > 36 > 32 > 28 > 25 clues
+                Assert.True(v.Zip(v.Skip(1), (a, b) => b < a).All(x => x), string.Join(" > ", group) + ": " + string.Join(" > ", v));
             }
         }
     }

@@ -52,6 +52,9 @@ namespace StandIn
 
         public int Count { get { lock (gate) { return accounts.Count; } } }
 
+        /// <summary>Told about each mail the real service would send and this one does not (null: nowhere).</summary>
+        public System.Action<string> Log;
+
         public IReadOnlyList<AccountInfo> Snapshot()
         {
             lock (gate)
@@ -88,6 +91,7 @@ namespace StandIn
                         if (ByEmail(email) != null) return Reply(reqType, 0);
                         Account created = new Account { Id = nextId++, Email = email, Pwd = pwd };
                         accounts.Add(created.Id, created);
+                        Log?.Invoke("account " + created.Id + " registered: password mail not sent (the stand-in sends no mail)");
                         return Reply(reqType, 1, created.Id, Link(created.Id, deviceId));
                     }
                     case LoginWithPwd:
@@ -99,8 +103,12 @@ namespace StandIn
                         return Reply(reqType, 1, found.Id, Link(found.Id, deviceId));
                     }
                     case RetrievePwd:
+                    {
                         // No mail is sent: "mail sent" only tells that the e-mail is known.
-                        return Reply(reqType, ByEmail(email) != null ? 1 : 0);
+                        Account known = ByEmail(email);
+                        if (known != null) Log?.Invoke("account " + known.Id + ": password mail not sent (the stand-in sends no mail)");
+                        return Reply(reqType, known != null ? 1 : 0);
+                    }
                     case GetSavenumber:
                         // The code is the save number itself; -2 makes the game forget the account.
                         return account == null ? Reply(reqType, -2) : Reply(reqType, account.SaveNumber);

@@ -16,6 +16,7 @@ namespace StandIn
                 return 2;
             }
             StandInServer server = new StandInServer(port, args.Length > 1 ? args[1] : null);
+            server.Log = Console.WriteLine;
             server.Start();
             Console.WriteLine("Stand-in server listening on " + server.BaseUrl + "/ (Enter or Ctrl+C to stop)");
 

@@ -62,6 +62,13 @@ namespace StandIn
         /// <summary>"METHOD /path -> status" of every request answered, in order.</summary>
         public IReadOnlyList<string> Requests { get { lock (gate) { return requests.ToList(); } } }
 
+        /// <summary>Where to write a line for each request answered and each mail not sent (null: nowhere).</summary>
+        public Action<string> Log
+        {
+            get => AccountStore.Log;
+            set => AccountStore.Log = value;
+        }
+
         public void Start()
         {
             listener.Start();
@@ -93,8 +100,15 @@ namespace StandIn
             string path = request.Url.AbsolutePath;
             int status;
             try { status = Route(request, path, context.Response); }
-            catch (Exception e) { status = Send(context.Response, 500, "error: " + e.Message); }
-            lock (gate) requests.Add(request.HttpMethod + " " + path + " -> " + status);
+            catch (Exception e)
+            {
+                // A reply that cannot be written (the server stopping, the client gone) is dropped.
+                try { status = Send(context.Response, 500, "error: " + e.Message); }
+                catch (Exception) { status = 500; }
+            }
+            string line = request.HttpMethod + " " + path + " -> " + status;
+            lock (gate) requests.Add(line);
+            Log?.Invoke(line);
         }
 
         private int Route(HttpListenerRequest request, string path, HttpListenerResponse response)

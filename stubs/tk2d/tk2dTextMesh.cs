@@ -30,15 +30,17 @@ public class tk2dTextMesh : MonoBehaviour
     {
     }
 
-    /// <summary>Width from the longest line, height from the line count, times scale.</summary>
+    /// <summary>Width from the longest line, height from the line count, times scale; inline colour codes
+    /// (^cRGBA, ^CRRGGBBAA) take no room.</summary>
     public Bounds GetEstimatedMeshBoundsForString(string str)
     {
         string[] lines = (str ?? string.Empty).Split('\n');
         int longest = 0;
         foreach (string line in lines)
         {
-            if (line.Length > longest)
-                longest = line.Length;
+            int length = System.Text.RegularExpressions.Regex.Replace(line, @"\^c[0-9A-Fa-f]{4}|\^C[0-9A-Fa-f]{8}", "").Length;
+            if (length > longest)
+                longest = length;
         }
         Vector3 size = new Vector3(longest * CharWidth * scale.x, lines.Length * LineHeight * scale.y, 0f);
         return new Bounds(Vector3.zero, size);

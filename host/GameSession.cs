@@ -303,28 +303,24 @@ public sealed class GameSession
         if (EngineHost.PendingRequests == 0) RunFor(0.2f);   // the coroutines that read the answers
     }
 
-    /// <summary>Frames for that much game time. Once a web request has been out for half a second of game time, each
-    /// frame waits its time on the clock, so game time does not run ahead of a reply (a promotion image has 3 s); the
-    /// first half second runs at full speed, so the loopback server's instant reply does not land inside the game's
-    /// own short animations (a message box closes in 0.2 s), which a real network's delay would outlast.</summary>
+    /// <summary>Frames for that much game time; while a web request is out each frame waits its time on the clock, so
+    /// game time does not run ahead of a reply (a promotion image has 3 s to come).</summary>
     static void RunFor(float seconds)
     {
         int frames = Math.Max(1, (int)Math.Ceiling(seconds / EngineHost.FrameTime - 1e-4));
         for (int i = 0; i < frames; i++)
         {
-            if (EngineHost.PendingRequests == 0) requestOutSince = -1f;
-            else if (requestOutSince < 0f) requestOutSince = Time.time;
-            else if (Time.time - requestOutSince >= 0.5f) System.Threading.Thread.Sleep((int)(EngineHost.FrameTime * 1000));
+            if (EngineHost.PendingRequests > 0) System.Threading.Thread.Sleep((int)(EngineHost.FrameTime * 1000));
             EngineHost.Frame();
         }
     }
-
-    static float requestOutSince = -1f;
 
     static bool Busy()
     {
         if (Globals.menuAdminBehavior == null) return false;
         if (Globals.menuAdminBehavior.isDoingTransition) return true;
+        MenuHelpGameplay help = Globals.menuHelpGameplay;   // the help page coasting to a heading
+        if (help != null && help.gameObject.activeInHierarchy && help.scrollContents.isSwipeScrollingInProgress) return true;
         MenuGameplay g = Globals.menuGameplay;
         // The win window is settled when its buttons answer and the stars have landed.
         return g != null && g.transPuzzleWonMessage.gameObject.activeInHierarchy

@@ -128,7 +128,7 @@ public static class ScreenPrinter
         if (window != null)
             o.AppendLine("  combinations window at " + Mathf.RoundToInt(t.localPosition.x) + "," + Mathf.RoundToInt(t.localPosition.y) + " (drag <dx> <dy>)");
         var scroll = go.GetComponent<tk2dUIScrollableArea>();
-        if (scroll != null && scroll.ContentLength > 0) o.AppendLine("  " + go.name + ": scrolled " + Mathf.RoundToInt(scroll.Value * 100) + "%");
+        if (scroll != null && scroll.ContentLength > 0) o.AppendLine("  " + go.name + ": scrolled " + Mathf.RoundToInt(scroll.Value * 100) + "%" + TopText(scroll));
         var input = go.GetComponent<tk2dUITextInput>();
         if (input != null && !covered) clicks.Add(go.name + "=\"" + input.Text + "\"");
         foreach (Transform child in t)
@@ -139,6 +139,18 @@ public static class ScreenPrinter
             int stars = (g.spriteStar1_2.gameObject.activeSelf ? 1 : 0) + (g.spriteStar2_2.gameObject.activeSelf ? 1 : 0);
             o.AppendLine("  *** puzzle won *** stars: " + stars + " of 2" + (Globals.gameBehavior.secondStarDisabled ? " (second star given up)" : ""));
         }
+    }
+
+    /// <summary>The text nearest the top of a scrolled area's view (among the texts placed directly in its content).</summary>
+    static string TopText(tk2dUIScrollableArea scroll)
+    {
+        Transform content = scroll.contentContainer.transform;
+        tk2dTextMesh top = content.Cast<Transform>().Select(c => c.GetComponent<tk2dTextMesh>())
+            .Where(m => m != null && m.gameObject.activeInHierarchy && !string.IsNullOrWhiteSpace(m.text)
+                        && m.transform.localPosition.y + content.localPosition.y <= 40f
+                        && m.transform.localPosition.y + content.localPosition.y > -scroll.VisibleAreaLength)
+            .OrderByDescending(m => m.transform.localPosition.y).FirstOrDefault();
+        return top == null ? "" : ", top: " + Clean(top.text);
     }
 
     static void MessageBox(string title, MessageBoxBehaviour box, StringBuilder o)

@@ -48,19 +48,20 @@ namespace Tests
                        "press NorvitiaAccountsBehavior ButtonSubmitLogin");
 
         [Fact]
-        public void ASaveMadeOnOneFolderArrivesOnAnotherAfterLogInAndAWrongPasswordIsRefused()
+        public void ASaveMadeOnOneFolderArrivesOnAnotherAfterLogInAndSyncsBackAndAWrongPasswordIsRefused()
         {
             string url = Server();
-            GameSession first = TestGame.Start(server: url);
+            string data1 = TestGame.NewDataFolder();
+            GameSession first = TestGame.Start(data1, server: url);
             string scheme = Line(first.Do("press MainMenu ButtonSettings", "press Settings ButtonNextColor"), "textColorScheme");
             first.Do("key Escape");
             Assert.Contains("Your account is ready", Register(first, "ann@example.com"));
             first.Do("press the_messageBoxBehavior ButtonConfirm", "press NorvitiaAccountsBehavior ButtonForceSave");
             Assert.Equal(1, server.Accounts.Single().SaveNumber);
             string pwd = Globals.norvitiaAccountsBehavior.userPwd;
+            first.Run("quit");
 
-            string data = TestGame.NewDataFolder();
-            GameSession second = TestGame.Start(data, server: url);
+            GameSession second = TestGame.Start(server: url);
             OpenAccounts(second);
             second.Do("press NorvitiaAccountsBehavior ButtonAlreadyHaveAccount");
             Assert.Contains("Wrong e-mail address or password.", LogIn(second, "ann@example.com", pwd + "x"));
@@ -68,10 +69,17 @@ namespace Tests
             Assert.Contains("Signed in as ann@example.com", LogIn(second, "ann@example.com", pwd));
             Assert.Contains(scheme, second.Do("key Escape"));
             Assert.Equal(2, server.Accounts.Single().Devices.Count);
+            string newer = Line(second.Do("press Settings ButtonNextColor"), "textColorScheme");
+            second.Do("press Settings ButtonNorvitiaAccounts", "press NorvitiaAccountsBehavior ButtonForceSave");
             second.Run("quit");
 
-            // Offline, the account's sync stays quiet at the start; the accounts screen says there is no internet.
-            GameSession offline = TestGame.Start(data);
+            // The first folder's older save is refused; it fetches the newer one in the background on resuming.
+            GameSession again = TestGame.Start(data1, server: url);
+            again.Do("pause", "resume");
+            Assert.Contains(newer, again.Do("press MainMenu ButtonSettings"));
+
+            // Offline, the sync stays quiet at the start; the accounts screen says there is no internet.
+            GameSession offline = TestGame.Start(data1);
             Assert.True(Globals.norvitiaAccountsBehavior.hasAccount);
             Assert.DoesNotContain("[message box]", offline.Screen());
             Assert.Contains("No internet connection.", OpenAccounts(offline));

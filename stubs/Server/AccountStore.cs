@@ -120,6 +120,9 @@ namespace StandIn
                     {
                         string data = Field(form, "ReqData");
                         if (account == null || data.Length == 0) return Reply(reqType, 0);
+                        // A device whose save number is behind the account's has not fetched the newer save yet:
+                        // its save is refused, so the newer one is not overwritten.
+                        if (account.SaveNumber > 0 && Int(form, "SNumber", -1) < account.SaveNumber) return Reply(reqType, 0);
                         account.Save = data;
                         account.SaveNumber++;
                         return Reply(reqType, 1, account.SaveNumber);

@@ -28,33 +28,38 @@ namespace UnityEngine
         { Timeout = TimeSpan.FromSeconds(30) };
         static int pending;
         internal static int Pending => Volatile.Read(ref pending);
+        /// <summary>Game time a reply takes at least, as over a network: the loopback server answers at once, which
+        /// would land inside the game's own short animations (a message box closes in 0.2 s).</summary>
+        public const float Latency = 0.25f;
 
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
         volatile bool done;
+        float sentAt = float.NegativeInfinity;
+        bool Arrived => done && Time.time - sentAt >= Latency;
         byte[] body = new byte[0];
         string err;
         Texture2D tex;
 
         public string url { get; }
-        public bool isDone => done;
-        public float progress => done ? 1f : 0f;
-        public float uploadProgress => done ? 1f : 0f;
-        public string error => done ? err : null;
-        public byte[] bytes => done ? body : new byte[0];
+        public bool isDone => Arrived;
+        public float progress => Arrived ? 1f : 0f;
+        public float uploadProgress => Arrived ? 1f : 0f;
+        public string error => Arrived ? err : null;
+        public byte[] bytes => Arrived ? body : new byte[0];
         public int bytesDownloaded => bytes.Length;
         public string text
         {
             get
             {
-                if (!done) return "";
+                if (!Arrived) return "";
                 string s = Encoding.UTF8.GetString(body);
                 return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
             }
         }
         public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
-        public Texture2D texture { get { if (tex == null && done) { tex = new Texture2D(2, 2); if (!tex.LoadImage(body)) tex.Resize(8, 8); } return tex; } }
+        public Texture2D texture { get { if (tex == null && Arrived) { tex = new Texture2D(2, 2); if (!tex.LoadImage(body)) tex.Resize(8, 8); } return tex; } }
         public Texture2D textureNonReadable => texture;
-        public override bool keepWaiting => !done;
+        public override bool keepWaiting => !Arrived;
 
         public WWW(string url) : this(url, (byte[])null, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
@@ -73,6 +78,7 @@ namespace UnityEngine
             }
             if (headers != null)
                 foreach (var h in headers.Where(h => h.Key != "Content-Type")) req.Headers.TryAddWithoutValidation(h.Key, h.Value);
+            sentAt = Time.time;
             Interlocked.Increment(ref pending);
             Task.Run(() => Send(req));
         }

@@ -35,7 +35,7 @@ public sealed class GameSession
     public bool HasQuit => EngineHost.QuitRequested;
     public bool IsPaused { get; private set; }
 
-    internal int urlsPrinted, errorsPrinted;
+    internal int urlsPrinted, errorsPrinted, adsPrinted, adChecksPrinted;
     internal string notificationsPrinted = "", layoutPrinted = "";
     tk2dUITextInput focusedInput;
 

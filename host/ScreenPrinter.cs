@@ -195,6 +195,11 @@ public static class ScreenPrinter
             o.AppendLine("[keyboard open] \"" + keyboard.text + "\" (type <text>)");
         for (; s.urlsPrinted < EngineHost.OpenedUrls.Count; s.urlsPrinted++)
             o.AppendLine("[url opened] " + EngineHost.OpenedUrls[s.urlsPrinted]);
+        for (; s.adsPrinted < NorvitiaAdSystem.Calls.Count; s.adsPrinted++)   // the test ads a code forces
+            if (NorvitiaAdSystem.Calls[s.adsPrinted].EndsWith("true)"))
+                o.AppendLine("[ad] " + NorvitiaAdSystem.Calls[s.adsPrinted]);
+        for (; s.adChecksPrinted < IronSource.Calls.Count; s.adChecksPrinted++)
+            o.AppendLine("[ad] IronSource " + IronSource.Calls[s.adChecksPrinted]);
         string notes = string.Join("; ", Prime31.EtceteraAndroid.scheduledNotifications
             .Select(n => "in " + TimeSpan.FromSeconds(n.secondsFromNow).ToString(@"d\d\ hh\:mm") + " \"" + n.subtitle + "\""));
         if (notes != s.notificationsPrinted)

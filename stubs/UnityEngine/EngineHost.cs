@@ -107,11 +107,13 @@ namespace UnityEngine
         /// <summary>Completes the last opened TouchScreenKeyboard with that text (null cancels it); false if none is open.</summary>
         public static bool TypeText(string text) => TouchScreenKeyboard.Complete(text);
 
-        /// <summary>Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active script.</summary>
+        /// <summary>Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active script; going to the
+        /// background writes PlayerPrefs, as the engine does on a device (an app in the background may be ended unasked).</summary>
         public static void ApplicationPause(bool paused)
         {
             Engine.SendToAll("OnApplicationPause", paused);
             Engine.SendToAll("OnApplicationFocus", !paused);
+            if (paused) PlayerPrefs.Save();
         }
 
         /// <summary>Screen point of a world point as seen by the main camera (inverse of Camera.ScreenToWorldPoint).</summary>

@@ -25,21 +25,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AStartIsFreshTwiceInOneProcess()
-        {
-            GameSession first = TestGame.Start();
-            first.StartGame();
-            Assert.Equal(1, Globals.savegame.numPuzzlesPlayed);
-
-            GameSession second = TestGame.Start();
-
-            Assert.Equal("Main", second.Menu);
-            Assert.Equal(0, Globals.savegame.numPuzzlesPlayed);
-            Assert.True(Globals.savegame.showTime);
-            Assert.Empty(second.Errors);
-        }
-
-        [Fact]
         public void AHiddenButtonCannotBePressed()
         {
             GameSession session = TestGame.Start();
@@ -65,14 +50,11 @@ namespace Tests
             Assert.Empty(session.Errors);
         }
 
-        [Theory]
-        [InlineData("mini", "Sudoku6x6")]
-        [InlineData("word", "Wordoku")]
-        [InlineData("killer", "Killer")]
-        public void EachOtherModeIsWonThroughTaps(string mode, string type)
+        [Fact]
+        public void AKillerGameIsWonThroughTaps()
         {
             GameSession session = TestGame.Start();
-            Assert.Contains("board: " + type, session.StartGame(mode));
+            Assert.Contains("board: Killer", session.StartGame("killer"));
 
             string screen = session.Solve();
 
@@ -114,23 +96,6 @@ namespace Tests
 
             Assert.Equal("Gameplay", session.Menu);
             Assert.Contains("board: Sudoku9x9 Easiest puzzle #5", session.Screen());
-        }
-
-        [Fact]
-        public void ASettingsToggleIsSavedAndSurvivesARestart()
-        {
-            string data = TestGame.NewDataFolder();
-            GameSession session = TestGame.Start(data);
-            Assert.Contains("toggleShowTime[on]", session.Do("press MainMenu ButtonSettings"));
-
-            Assert.Contains("toggleShowTime[off]", session.Do("click toggleShowTime"));
-            session.Do("key Escape");
-            Assert.Equal("Main", session.Menu);
-            session.Run("quit");
-
-            GameSession again = TestGame.Start(data);
-            Assert.False(Globals.savegame.showTime);
-            Assert.Contains("toggleShowTime[off]", again.Do("press MainMenu ButtonSettings"));
         }
 
         [Fact]

@@ -10,11 +10,11 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InSine, OutSine, OutQuad, OutCirc, InBack, OutBack }
+    public enum Ease { InSine, OutSine, OutQuad, OutCirc, InBack, OutBack }
 
     public enum LoopType { Restart, Yoyo }
 
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum LogBehaviour { ErrorsOnly }
 
     public interface IDOTweenInit
     {
@@ -36,13 +36,6 @@ namespace DG.Tweening
             var s = new Sequence();
             Add(s);
             return s;
-        }
-
-        /// <summary>Tweens that are alive and not inside a sequence (for the host).</summary>
-        public static int TotalActiveTweens()
-        {
-            tweens.RemoveAll(t => !t.active || t.isSequenced);
-            return tweens.Count;
         }
 
         internal static void Add(Tween t)
@@ -127,7 +120,6 @@ namespace DG.Tweening
             const float s = 1.70158f;
             switch (ease)
             {
-                case Ease.Linear: return p;
                 case Ease.InSine: return 1f - (float)Math.Cos(p * Math.PI / 2);
                 case Ease.OutSine: return (float)Math.Sin(p * Math.PI / 2);
                 case Ease.OutCirc: return (float)Math.Sqrt(1 - (p - 1) * (p - 1));

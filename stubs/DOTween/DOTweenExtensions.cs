@@ -76,12 +76,6 @@ namespace DG.Tweening
                 t.playing = true;
             return t;
         }
-
-        /// <summary>Host helper: alive (not killed).</summary>
-        public static bool IsActive(this Tween t)
-        {
-            return t != null && t.active;
-        }
     }
 
     public static class TweenSettingsExtensions

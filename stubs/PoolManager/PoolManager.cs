@@ -26,14 +26,6 @@ namespace PathologicalGames
             }
         }
 
-        public int Count { get { return pools.Count; } }
-
-        public bool ContainsKey(string key)
-        {
-            SpawnPool pool;
-            return pools.TryGetValue(key, out pool) && pool != null;
-        }
-
         internal void Add(string key, SpawnPool pool)
         {
             pools[key] = pool;

@@ -7,9 +7,7 @@ namespace Prime31
     public class AndroidNotificationConfiguration
     {
         public long secondsFromNow;
-        public string title;
         public string subtitle;
-        public string tickerText;
         public string extraData;
         public string smallIcon;
         public string largeIcon;
@@ -20,9 +18,7 @@ namespace Prime31
         public AndroidNotificationConfiguration(long secondsFromNow, string title, string subtitle, string tickerText)
         {
             this.secondsFromNow = secondsFromNow;
-            this.title = title;
             this.subtitle = subtitle;
-            this.tickerText = tickerText;
         }
 
         internal AndroidNotificationConfiguration Copy()

@@ -1,7 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing, IStoreListener-era API). The store answers
-// unpaid: Initialize succeeds at once with the configured products, none has a receipt unless a
-// test called StandardPurchasingModule.MarkOwnedForTest; every purchase fails with PaymentDeclined;
-// an Apple restore restores nothing and reports success.
+// unpaid: Initialize succeeds at once with the configured products, none has a receipt; every
+// purchase fails with PaymentDeclined; an Apple restore restores nothing and reports success.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,13 +40,13 @@ namespace UnityEngine.Purchasing
         void OnPurchaseFailed(Product i, PurchaseFailureReason p);
     }
 
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { NonConsumable }
 
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum InitializationFailureReason { PurchasingUnavailable }
 
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+    public enum PurchaseFailureReason { ProductUnavailable, UserCancelled, PaymentDeclined }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
     public class GooglePlay { public const string Name = "GooglePlay"; }
     public class AmazonApps { public const string Name = "AmazonAppStore"; }
@@ -58,23 +57,10 @@ namespace UnityEngine.Purchasing
     public class StandardPurchasingModule : IPurchasingModule
     {
         static readonly StandardPurchasingModule instance = new StandardPurchasingModule();
-        internal static readonly HashSet<string> owned = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public static StandardPurchasingModule Instance()
         {
             return instance;
-        }
-
-        /// <summary>For tests only (the game never calls it): the product now has a receipt.</summary>
-        public static void MarkOwnedForTest(string productId)
-        {
-            owned.Add(productId);
-        }
-
-        /// <summary>For tests only: forget every product marked owned.</summary>
-        public static void ClearOwnedForTest()
-        {
-            owned.Clear();
         }
     }
 
@@ -112,21 +98,19 @@ namespace UnityEngine.Purchasing
         public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
         {
             products.RemoveAll(p => p.id == id);
-            products.Add(new ProductDefinition(id, type));
+            products.Add(new ProductDefinition(id));
             return this;
         }
     }
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, ProductType type)
+        public ProductDefinition(string id)
         {
             this.id = id;
-            this.type = type;
         }
 
         public string id { get; private set; }
-        public ProductType type { get; private set; }
     }
 
     public class ProductMetadata
@@ -150,15 +134,15 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
 
-        /// <summary>True only for products a test marked owned.</summary>
+        /// <summary>Never: nothing is paid here.</summary>
         public bool hasReceipt
         {
-            get { return StandardPurchasingModule.owned.Contains(definition.id); }
+            get { return false; }
         }
 
         public string receipt
         {
-            get { return hasReceipt ? "{\"Store\":\"StandIn\",\"TransactionID\":\"standin-" + definition.id + "\",\"Payload\":\"\"}" : null; }
+            get { return null; }
         }
     }
 
@@ -174,11 +158,6 @@ namespace UnityEngine.Purchasing
 
     public class PurchaseEventArgs
     {
-        internal PurchaseEventArgs(Product purchasedProduct)
-        {
-            this.purchasedProduct = purchasedProduct;
-        }
-
         public Product purchasedProduct { get; private set; }
     }
 
@@ -198,7 +177,6 @@ namespace UnityEngine.Purchasing
         public const string Price = "$2.99";
 
         readonly IStoreListener listener;
-        Action<Product> deferredListener;
 
         public StandInStore(IStoreListener listener, List<ProductDefinition> definitions)
         {
@@ -221,7 +199,7 @@ namespace UnityEngine.Purchasing
             }
             if (product == null)
             {
-                product = new Product(new ProductDefinition(productId, ProductType.NonConsumable), new ProductMetadata(string.Empty));
+                product = new Product(new ProductDefinition(productId), new ProductMetadata(string.Empty));
                 listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
                 return;
             }
@@ -243,7 +221,6 @@ namespace UnityEngine.Purchasing
 
         public void RegisterPurchaseDeferredListener(Action<Product> callback)
         {
-            deferredListener = callback;
         }
     }
 }
@@ -252,7 +229,6 @@ namespace UnityEngine.Purchasing.Security
 {
     public class IAPSecurityException : Exception
     {
-        public IAPSecurityException() : base("no validator here") { }
         public IAPSecurityException(string message) : base(message) { }
     }
 
@@ -263,7 +239,7 @@ namespace UnityEngine.Purchasing.Security
         string transactionID { get; }
     }
 
-    public enum GooglePurchaseState { Purchased, Cancelled, Refunded }
+    public enum GooglePurchaseState { Purchased }
 
     public class GooglePlayReceipt : IPurchaseReceipt
     {

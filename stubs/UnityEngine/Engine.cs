@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the player loop behind EngineHost (object registry, lifecycle messages,
-// SendMessage, coroutines, Invoke, deferred Destroy, scene loading, one frame).
+// SendMessage, coroutines, Invoke, scene loading, one frame).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,8 +13,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();        // creation order
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>(); // creation order
         internal static int defer;            // > 0 while a scene is built or a clone is wired: lifecycle waits
-        internal static double time, unscaledTime, sceneLoadTime;
-        internal static float deltaTime, timeScale = 1f;
+        internal static double time;
+        internal static float deltaTime;
         internal static int frameCount;
         internal static bool inFrame, inEndOfFrame;
         internal static string activeScene = "";
@@ -23,7 +23,7 @@ namespace UnityEngine
         const double Eps = 1e-6;
 
         internal static bool IsEngineBase(Type t) =>
-            t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component) || t == typeof(Object) || t == typeof(object);
+            t == typeof(MonoBehaviour) || t == typeof(Component) || t == typeof(Object) || t == typeof(object);
 
         // ---------------- lifecycle ----------------
         internal static void SyncTree(GameObject go)
@@ -46,9 +46,8 @@ namespace UnityEngine
                 if (mb.destroyed) return;
                 active = mb.go.activeInHierarchy;
             }
-            bool want = active && mb.enabledField;
-            if (want && !mb.live) { mb.live = true; Call(mb, "OnEnable"); }
-            else if (!want && mb.live) { mb.live = false; Call(mb, "OnDisable"); }
+            if (active && !mb.live) { mb.live = true; Call(mb, "OnEnable"); }
+            else if (!active && mb.live) { mb.live = false; Call(mb, "OnDisable"); }
             if (!mb.go.activeInHierarchy) StopCoroutines(mb, co => true);
         }
 
@@ -114,69 +113,32 @@ namespace UnityEngine
         }
 
         // ---------------- destroy ----------------
-        static readonly List<(double due, Object obj)> timedDestroys = new List<(double, Object)>();
-        static readonly List<Object> pendingDestroys = new List<Object>();
-
-        internal static void ScheduleDestroy(Object obj, float t)
-        {
-            if (t > 0) timedDestroys.Add((time + t, obj));
-            else if (!pendingDestroys.Contains(obj)) pendingDestroys.Add(obj);
-        }
-
         static void Collect(GameObject g, List<GameObject> into)
         {
             into.Add(g);
             foreach (Transform c in g.transform.children) Collect(c.go, into);
         }
 
-        internal static void DestroyNow(Object obj)
+        internal static void DestroyNow(GameObject go)
         {
-            if (obj.destroyed) return;
-            if (obj is GameObject go)
+            if (go.destroyed) return;
+            var tree = new List<GameObject>();
+            Collect(go, tree);
+            foreach (GameObject g in tree)
+                foreach (Component c in g.components.ToArray())
+                    if (c is MonoBehaviour mb && mb.live) { mb.live = false; Call(mb, "OnDisable"); }
+            foreach (GameObject g in tree)
+                foreach (Component c in g.components.ToArray())
+                    if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Call(mb, "OnDestroy");
+            foreach (GameObject g in tree)
             {
-                var tree = new List<GameObject>();
-                Collect(go, tree);
-                foreach (GameObject g in tree)
-                    foreach (Component c in g.components.ToArray())
-                        if (c is MonoBehaviour mb && mb.live) { mb.live = false; Call(mb, "OnDisable"); }
-                foreach (GameObject g in tree)
-                    foreach (Component c in g.components.ToArray())
-                        if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) Call(mb, "OnDestroy");
-                foreach (GameObject g in tree)
-                {
-                    foreach (Component c in g.components) { c.destroyed = true; if (c is MonoBehaviour mb) StopCoroutines(mb, co => true); }
-                    g.destroyed = true;
-                }
-                go.transform.parentT?.children.Remove(go.transform);
-                go.transform.parentT = null;
-                objects.RemoveAll(g => g.destroyed);
-                behaviours.RemoveAll(b => b.destroyed);
+                foreach (Component c in g.components) { c.destroyed = true; if (c is MonoBehaviour mb) StopCoroutines(mb, co => true); }
+                g.destroyed = true;
             }
-            else if (obj is Component comp)
-            {
-                if (comp is MonoBehaviour mb)
-                {
-                    if (mb.live) { mb.live = false; Call(mb, "OnDisable"); }
-                    if (mb.awoken) Call(mb, "OnDestroy");
-                    StopCoroutines(mb, co => true);
-                    behaviours.Remove(mb);
-                }
-                comp.destroyed = true;
-                comp.go?.components.Remove(comp);
-            }
-            else obj.destroyed = true;
-        }
-
-        static void ProcessDestroys()
-        {
-            foreach (var td in timedDestroys.ToArray())
-                if (time >= td.due - Eps) { timedDestroys.Remove(td); ScheduleDestroy(td.obj, 0); }
-            for (int pass = 0; pass < 100 && pendingDestroys.Count > 0; pass++)
-            {
-                Object[] batch = pendingDestroys.ToArray();
-                pendingDestroys.Clear();
-                foreach (Object o in batch) DestroyNow(o);
-            }
+            go.transform.parentT?.children.Remove(go.transform);
+            go.transform.parentT = null;
+            objects.RemoveAll(g => g.destroyed);
+            behaviours.RemoveAll(b => b.destroyed);
         }
 
         // ---------------- coroutines ----------------
@@ -191,7 +153,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = mb, root = routine, method = method };
+            var co = new Coroutine { owner = mb, method = method };
             co.stack.Push(routine);
             running.Add(co);
             Step(co);
@@ -222,7 +184,7 @@ namespace UnityEngine
                     continue;
                 }
                 object y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
+                if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 co.wait = y;
                 co.yieldFrame = frameCount;
                 if (y is WaitForSeconds ws) co.waitUntil = time + ws.seconds;
@@ -254,21 +216,15 @@ namespace UnityEngine
         }
 
         // ---------------- Invoke ----------------
-        sealed class Invocation { public MonoBehaviour target; public string name; public MethodInfo method; public double due; public float rate; public bool done; }
+        sealed class Invocation { public MonoBehaviour target; public MethodInfo method; public double due; public bool done; }
         static readonly List<Invocation> invokes = new List<Invocation>();
 
-        internal static void AddInvoke(MonoBehaviour mb, string name, float delay, float rate)
+        internal static void AddInvoke(MonoBehaviour mb, string name, float delay)
         {
             MethodInfo m = FindMethod(mb.GetType(), name, 0);
             if (m == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called."); return; }
-            invokes.Add(new Invocation { target = mb, name = name, method = m, due = time + Math.Max(0f, delay), rate = rate });
+            invokes.Add(new Invocation { target = mb, method = m, due = time + Math.Max(0f, delay) });
         }
-        internal static void CancelInvokes(MonoBehaviour mb, string name)
-        {
-            foreach (Invocation i in invokes) if (i.target == (object)mb && (name == null || i.name == name)) i.done = true;
-        }
-        internal static bool IsInvoking(MonoBehaviour mb, string name) =>
-            invokes.Any(i => !i.done && i.target == (object)mb && (name == null || i.name == name));
 
         static void RunInvokes()
         {
@@ -276,7 +232,7 @@ namespace UnityEngine
             {
                 if (i.done || time < i.due - Eps) continue;
                 if (i.target.destroyed) { i.done = true; continue; }
-                if (i.rate > 0) i.due += i.rate; else i.done = true;
+                i.done = true;
                 Invoke(i.target, i.method, null);
             }
             invokes.RemoveAll(i => i.done);
@@ -288,7 +244,6 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray())
                 if (!g.destroyed && !g.asset && g.transform.parentT == null && !g.dontDestroy) DestroyNow(g);
             activeScene = name;
-            sceneLoadTime = time;
             defer++;
             try { scenes[name](); }
             finally { defer--; }
@@ -326,9 +281,8 @@ namespace UnityEngine
             inFrame = true;
             try
             {
-                deltaTime = EngineHost.FrameTime * timeScale;
+                deltaTime = EngineHost.FrameTime;
                 time += deltaTime;
-                unscaledTime += EngineHost.FrameTime;
                 frameCount++;
                 Input.BeginFrame();
                 PointerInput.Process();
@@ -342,11 +296,9 @@ namespace UnityEngine
                 ForEachLive("Update");
                 RunInvokes();
                 RunCoroutines(false);
-                ForEachLive("LateUpdate");
                 inEndOfFrame = true;
                 RunCoroutines(true);
                 inEndOfFrame = false;
-                ProcessDestroys();
             }
             finally { inFrame = false; inEndOfFrame = false; }
         }
@@ -363,8 +315,8 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray())
                 if (!g.destroyed && g.transform.parentT == null) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); running.Clear(); invokes.Clear();
-            timedDestroys.Clear(); pendingDestroys.Clear(); sceneQueue.Clear();
-            time = unscaledTime = sceneLoadTime = 0; deltaTime = 0; timeScale = 1f; frameCount = 0;
+            sceneQueue.Clear();
+            time = 0; deltaTime = 0; frameCount = 0;
             activeScene = "";
         }
     }

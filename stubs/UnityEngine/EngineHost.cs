@@ -24,7 +24,7 @@ namespace UnityEngine
         }
 
         /// <summary>One frame of FrameTime: pointer input, a pending scene load, Start, Update, Invoke, coroutines,
-        /// LateUpdate, WaitForEndOfFrame, then the destroys.</summary>
+        /// then WaitForEndOfFrame.</summary>
         public static void Frame() => Engine.Frame();
 
         /// <summary>Frames until that much game time has passed (at least one frame).</summary>
@@ -42,7 +42,6 @@ namespace UnityEngine
             Input.Reset();
             PointerInput.Reset();
             OpenedUrls.Clear();
-            AnalyticsEvents.Clear();
             QuitRequested = false;
             PlayerPrefs.Reset();
             TouchScreenKeyboard.last = null;
@@ -64,8 +63,6 @@ namespace UnityEngine
         // ---- what the game asked for ----
         public static List<string> OpenedUrls { get; } = new List<string>();
         public static bool QuitRequested { get; set; }
-        public static List<KeyValuePair<string, IDictionary<string, object>>> AnalyticsEvents { get; } =
-            new List<KeyValuePair<string, IDictionary<string, object>>>();
         /// <summary>Every Debug.Log*/exception line after Application.logMessageReceived ("Error: ...", "Exception: ...").</summary>
         public static Action<string> LogSink { get; set; }
         /// <summary>WWW requests still on the network.</summary>
@@ -89,39 +86,26 @@ namespace UnityEngine
         public static void AddResource(string path, Object asset) => Resources.added[path] = asset;
 
         // ---- input ----
-        /// <summary>The keys go down at the next frame and come up the frame after (hold several for a chord).</summary>
-        public static void PressKey(KeyCode k, params KeyCode[] together)
-        {
-            Input.pending.Add(k);
-            Input.pending.AddRange(together);
-        }
+        /// <summary>The key goes down at the next frame and comes up the frame after.</summary>
+        public static void PressKey(KeyCode k) => Input.pending.Add(k);
         /// <summary>Mouse button down at a screen point; with a target, its pointer handlers (IPointerDownHandler, found
         /// from the target upwards) and OnMouseDown get the press at the next frame start.</summary>
         public static void MouseDown(Vector3 screenPos, GameObject target = null) =>
             PointerInput.queue.Enqueue((PointerInput.Kind.Down, screenPos, target));
         /// <summary>Moves the mouse; while down on a target, a non-zero move drags (IDragHandler.OnDrag, dragging = true).</summary>
         public static void MouseMove(Vector3 screenPos) => PointerInput.queue.Enqueue((PointerInput.Kind.Move, screenPos, null));
-        /// <summary>Releases: IPointerUpHandler, then IPointerClickHandler when it was not a drag, OnMouseUp(AsButton).</summary>
+        /// <summary>Releases: IPointerUpHandler, then IPointerClickHandler when it was not a drag, OnMouseUp.</summary>
         public static void MouseUp() => PointerInput.queue.Enqueue((PointerInput.Kind.Up, default, null));
 
         /// <summary>Completes the last opened TouchScreenKeyboard with that text (null cancels it); false if none is open.</summary>
         public static bool TypeText(string text) => TouchScreenKeyboard.Complete(text);
 
-        /// <summary>Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active script; going to the
+        /// <summary>Sends OnApplicationPause(paused) to every active script; going to the
         /// background writes PlayerPrefs, as the engine does on a device (an app in the background may be ended unasked).</summary>
         public static void ApplicationPause(bool paused)
         {
             Engine.SendToAll("OnApplicationPause", paused);
-            Engine.SendToAll("OnApplicationFocus", !paused);
             if (paused) PlayerPrefs.Save();
-        }
-
-        /// <summary>Screen point of a world point as seen by the main camera (inverse of Camera.ScreenToWorldPoint).</summary>
-        public static Vector3 WorldToScreenPoint(Vector3 world)
-        {
-            Camera cam = Camera.main;
-            return cam != null ? cam.WorldToScreenPoint(world)
-                               : new Vector3(world.x + Screen.width / 2f, world.y + Screen.height / 2f, world.z);
         }
     }
 }

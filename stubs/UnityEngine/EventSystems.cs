@@ -11,31 +11,13 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-        public void Reset() { used = false; }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public bool dragging { get; set; }
-        public InputButton button { get; set; }
-        public int pointerId { get; set; } = -1;
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public GameObject pointerPress { get; set; }
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
-        public override string ToString() => "Position: " + position + "\nDelta: " + delta + "\ndragging: " + dragging;
     }
 }
 
@@ -68,10 +50,8 @@ namespace UnityEngine
         {
             Input.mousePos = pos;
             Input.mouseHeld = true;
-            Input.mouseDownFrame = Engine.frameCount;
             target = t ? t : null;
-            data = new PointerEventData { position = pos, pressPosition = pos, delta = Vector2.zero, pointerId = -1,
-                                          clickTime = Time.unscaledTime, pointerPress = target };
+            data = new PointerEventData { position = pos, delta = Vector2.zero };
             if (target == null) return;
             Execute<IPointerDownHandler>(h => h.OnPointerDown(data));
             if (target) Engine.SendMessage(target, "OnMouseDown", null);
@@ -84,45 +64,30 @@ namespace UnityEngine
             if (!Input.mouseHeld || target == null || delta == Vector2.zero) return;
             data.position = pos;
             data.delta = delta;
-            if (!data.dragging)
-            {
-                data.dragging = true;
-                Execute<IBeginDragHandler>(h => h.OnBeginDrag(data));
-            }
+            data.dragging = true;
             Execute<IDragHandler>(h => h.OnDrag(data));
-            if (target) Engine.SendMessage(target, "OnMouseDrag", null);
         }
 
         static void Up()
         {
             Input.mouseHeld = false;
-            Input.mouseUpFrame = Engine.frameCount;
             if (target == null || data == null) { target = null; return; }
             data.position = Input.mousePos;
             data.delta = Vector2.zero;
             Execute<IPointerUpHandler>(h => h.OnPointerUp(data));
-            if (!data.dragging)
-            {
-                data.clickCount = 1;
-                Execute<IPointerClickHandler>(h => h.OnPointerClick(data));
-            }
-            else Execute<IEndDragHandler>(h => h.OnEndDrag(data));
-            if (target)
-            {
-                Engine.SendMessage(target, "OnMouseUp", null);
-                if (!data.dragging) Engine.SendMessage(target, "OnMouseUpAsButton", null);
-            }
+            if (!data.dragging) Execute<IPointerClickHandler>(h => h.OnPointerClick(data));
+            if (target) Engine.SendMessage(target, "OnMouseUp", null);
             target = null;
         }
 
-        /// <summary>As ExecuteEvents.ExecuteHierarchy: the nearest object from the target upwards with an active,
-        /// enabled handler gets the event on each of its handlers.</summary>
+        /// <summary>As ExecuteEvents.ExecuteHierarchy: the nearest object from the target upwards with an active
+        /// handler gets the event on each of its handlers.</summary>
         static void Execute<T>(Action<T> call) where T : class, IEventSystemHandler
         {
             for (Transform tr = target ? target.transform : null; tr != null; tr = tr.parentT)
             {
                 if (!tr.go.activeInHierarchy) continue;
-                T[] handlers = tr.go.components.Where(c => !c.destroyed && c is T && (!(c is Behaviour b) || b.enabledField))
+                T[] handlers = tr.go.components.Where(c => !c.destroyed && c is T)
                                  .Cast<T>().ToArray();
                 if (handlers.Length == 0) continue;
                 foreach (T h in handlers)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Camera, colliders and Physics (no physics: a ray never hits), renderers,
+// Stand-in for the Unity engine: Camera, colliders and Physics (no physics: a ray only meets box colliders),
 // materials and textures (no drawing), Resources/TextAsset (files under <program folder>/Resources) and the
 // inspector attributes.
 using System;
@@ -9,31 +9,10 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class Camera : Behaviour
+    public class Camera : Component
     {
-        public float orthographicSize = 5f;
-        public bool orthographic = true;
-        public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-        public float depth;
-        public int cullingMask = -1;
-        public Color backgroundColor = Color.black;
-        public Rect rect = new Rect(0, 0, 1, 1);
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public float aspect => (float)Screen.width / Screen.height;
-
-        /// <summary>The enabled camera tagged "MainCamera" (else the first enabled camera).</summary>
-        public static Camera main
-        {
-            get
-            {
-                Camera[] all = allCameras;
-                return all.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? all.FirstOrDefault();
-            }
-        }
-        public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
 
         /// <summary>One world unit per pixel, the screen centre at the camera's position.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 p) =>
@@ -47,9 +26,6 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
     public class BoxCollider : Collider
     {
@@ -60,12 +36,9 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Vector3 point { get; set; }
-        public float distance { get; set; }
     }
 
-    /// <summary>No physics engine here: a ray hits the first enabled, active BoxCollider (of a layer in the
+    /// <summary>No physics engine here: a ray hits the first active BoxCollider (of a layer in the
     /// mask) whose x/y extent holds the ray's origin, as a ray straight into the 2D screen would.</summary>
     public static class Physics
     {
@@ -82,9 +55,9 @@ namespace UnityEngine
                 foreach (BoxCollider box in go.GetComponents<BoxCollider>())
                 {
                     Vector3 c = go.transform.position + box.center;
-                    if (box.enabled && Mathf.Abs(origin.x - c.x) <= box.size.x / 2 && Mathf.Abs(origin.y - c.y) <= box.size.y / 2)
+                    if (Mathf.Abs(origin.x - c.x) <= box.size.x / 2 && Mathf.Abs(origin.y - c.y) <= box.size.y / 2)
                     {
-                        hitInfo = new RaycastHit { collider = box, point = new Vector3(origin.x, origin.y, c.z) };
+                        hitInfo = new RaycastHit { collider = box };
                         return true;
                     }
                 }
@@ -93,61 +66,23 @@ namespace UnityEngine
         }
     }
 
-    public class Renderer : Component
-    {
-        Material mat;
-        public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public Material sharedMaterial { get => mat; set => mat = value; }
-        public Material material { get => mat ??= new Material(); set => mat = value; }
-        public Material[] materials { get => new[] { material }; set => mat = value?.FirstOrDefault(); }
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
-    }
-    public class MeshRenderer : Renderer { }
-
     public class Material : Object
     {
-        public Material() { }
-        public Material(Material source) { mainTexture = source?.mainTexture; color = source?.color ?? Color.white; }
         public Texture mainTexture { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
     public class Texture : Object
     {
-        public virtual int width { get; protected set; }
-        public virtual int height { get; protected set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
-    /// <summary>Holds the encoded image bytes; LoadImage reads the size from a PNG or JPEG header.</summary>
+    /// <summary>No pixels: LoadImage only checks for a PNG or JPEG header with a size.</summary>
     public class Texture2D : Texture
     {
-        byte[] data = new byte[0];
-        public TextureFormat format { get; }
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        { this.width = width; this.height = height; format = textureFormat; }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
 
-        public bool LoadImage(byte[] bytes) => LoadImage(bytes, false);
-        public bool LoadImage(byte[] bytes, bool markNonReadable)
-        {
-            if (bytes == null || !ImageSize(bytes, out int w, out int h)) return false;
-            data = (byte[])bytes.Clone();
-            width = w; height = h;
-            return true;
-        }
-        public bool Resize(int width, int height) { this.width = width; this.height = height; return true; }
-        public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-        public byte[] EncodeToPNG() => data;
+        public bool LoadImage(byte[] bytes) => bytes != null && ImageSize(bytes, out _, out _);
 
         static bool ImageSize(byte[] b, out int w, out int h)
         {
@@ -180,10 +115,8 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] data;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(string name, byte[] data) { this.name = name; this.data = data; }
-        public byte[] bytes => data;
         /// <summary>The file as UTF-8, as stored (line endings untouched; a leading byte-order mark dropped).</summary>
         public string text
         {
@@ -193,7 +126,6 @@ namespace UnityEngine
                 return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
             }
         }
-        public override string ToString() => text;
     }
 
     /// <summary>Assets given by the host (EngineHost.AddResource), else text files under
@@ -202,9 +134,6 @@ namespace UnityEngine
     {
         internal static readonly Dictionary<string, Object> added = new Dictionary<string, Object>();
         static readonly string[] textExtensions = { ".txt", ".bytes", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
-
-        public static Object Load(string path) => Load(path, typeof(Object));
-        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
@@ -214,7 +143,6 @@ namespace UnityEngine
             return file == null ? null : new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
         }
         public static AsyncOperation UnloadUnusedAssets() => AsyncOperation.Done();
-        public static void UnloadAsset(Object assetToUnload) { }
 
         static string FindFile(string path)
         {
@@ -239,26 +167,8 @@ namespace UnityEngine
         }
     }
 
-    // ---- attributes (no effect here, except RequireComponent in AddComponent) ----
+    // ---- attributes (no effect here) ----
     [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute
-    { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+    { public AddComponentMenu(string menuName) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public Type m_Type0, m_Type1, m_Type2;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
-    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Object (names, ids, "destroyed equals null", Destroy, Find, Instantiate).
+// Stand-in for the Unity engine: UnityEngine.Object (names, ids, "destroyed equals null", Find, Instantiate).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,8 +16,6 @@ namespace UnityEngine
         string ownName = "";
 
         public virtual string name { get => ownName; set => ownName = value ?? ""; }
-        public int GetInstanceID() => id;
-        public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object o) => ReferenceEquals(this, o) || (o == null && destroyed);
         public override int GetHashCode() => id;
 
@@ -30,17 +28,6 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => Alive(o);
-
-        // ---- destruction ----
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
-        {
-            if (!Alive(obj)) return;
-            if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
-            if (obj is GameObject || obj is Component) Engine.ScheduleDestroy(obj, t);
-            else obj.destroyed = true;
-        }
-        public static void DestroyImmediate(Object obj) { if (Alive(obj)) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -49,8 +36,6 @@ namespace UnityEngine
 
         // ---- finding ----
         public static Object FindObjectOfType(Type type) => FindAll(type).FirstOrDefault();
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object[] FindObjectsOfType(Type type) => FindAll(type).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => FindAll(typeof(T)).Cast<T>().ToArray();
         static IEnumerable<Object> FindAll(Type type)
         {
@@ -64,18 +49,9 @@ namespace UnityEngine
         }
 
         // ---- instantiation ----
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T t = (T)Clone(original, null);
-            Transform tr = (t as GameObject)?.transform ?? (t as Component)?.transform;
-            if (tr != null) { tr.position = position; tr.rotation = rotation; }
-            return t;
-        }
-        public static Object Instantiate(Object original) => Clone(original, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original);
 
-        static Object Clone(Object original, Transform parent)
+        static Object Clone(Object original)
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -90,8 +66,7 @@ namespace UnityEngine
                 root.name = src.name + "(Clone)";
                 foreach (var pair in map.ToArray())
                     if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
-                root.transform.SetParent(parent, false);
-                if (parent == null) root.transform.localPosition = src.transform.position;
+                root.transform.localPosition = src.transform.position;
             }
             finally { Engine.defer--; }
             Engine.SyncTree(root);

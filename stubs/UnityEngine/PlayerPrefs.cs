@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -13,7 +12,6 @@ namespace UnityEngine
         sealed class FileForm
         {
             public SortedDictionary<string, int> ints { get; set; } = new SortedDictionary<string, int>();
-            public SortedDictionary<string, float> floats { get; set; } = new SortedDictionary<string, float>();
             public SortedDictionary<string, string> strings { get; set; } = new SortedDictionary<string, string>();
         }
 
@@ -21,11 +19,7 @@ namespace UnityEngine
         static string loadedFrom;
         static readonly object gate = new object();
 
-        static readonly JsonSerializerOptions json = new JsonSerializerOptions
-        {
-            WriteIndented = true,
-            NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals,
-        };
+        static readonly JsonSerializerOptions json = new JsonSerializerOptions { WriteIndented = true };
 
         static string FilePath => Path.Combine(EngineHost.DataPath, "playerprefs.json");
 
@@ -43,7 +37,6 @@ namespace UnityEngine
                     {
                         FileForm f = JsonSerializer.Deserialize<FileForm>(File.ReadAllText(path), json) ?? new FileForm();
                         foreach (var p in f.ints ?? new SortedDictionary<string, int>()) store[p.Key] = p.Value;
-                        foreach (var p in f.floats ?? new SortedDictionary<string, float>()) store[p.Key] = p.Value;
                         foreach (var p in f.strings ?? new SortedDictionary<string, string>()) store[p.Key] = p.Value;
                     }
                 }
@@ -62,17 +55,10 @@ namespace UnityEngine
         static void Set(string key, object value) { lock (gate) Store[key] = value; }
 
         public static int GetInt(string key) => Get(key, 0);
-        public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public static float GetFloat(string key) => Get(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
         public static string GetString(string key) => Get(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
-        public static bool HasKey(string key) { lock (gate) return Store.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (gate) Store.Remove(key); }
-        public static void DeleteAll() { lock (gate) Store.Clear(); }
 
         public static void Save()
         {
@@ -82,7 +68,6 @@ namespace UnityEngine
                 foreach (var p in Store)
                 {
                     if (p.Value is int i) f.ints[p.Key] = i;
-                    else if (p.Value is float x) f.floats[p.Key] = x;
                     else f.strings[p.Key] = (string)p.Value;
                 }
                 string path = FilePath;

@@ -40,13 +40,9 @@ namespace UnityEngine
         string err;
         Texture2D tex;
 
-        public string url { get; }
         public bool isDone => Arrived;
-        public float progress => Arrived ? 1f : 0f;
-        public float uploadProgress => Arrived ? 1f : 0f;
         public string error => Arrived ? err : null;
         public byte[] bytes => Arrived ? body : new byte[0];
-        public int bytesDownloaded => bytes.Length;
         public string text
         {
             get
@@ -56,17 +52,13 @@ namespace UnityEngine
                 return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
             }
         }
-        public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
-        public Texture2D texture { get { if (tex == null && Arrived) { tex = new Texture2D(2, 2); if (!tex.LoadImage(body)) tex.Resize(8, 8); } return tex; } }
-        public Texture2D textureNonReadable => texture;
+        public Texture2D textureNonReadable { get { if (tex == null && Arrived) { tex = new Texture2D(2, 2, TextureFormat.RGBA32, true); tex.LoadImage(body); } return tex; } }
         public override bool keepWaiting => !Arrived;
 
         public WWW(string url) : this(url, (byte[])null, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             string target = Redirect(url, out string failure);
             if (target == null) { Finish(null, failure); return; }
             var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, target);
@@ -101,10 +93,6 @@ namespace UnityEngine
             {
                 using HttpResponseMessage resp = await client.SendAsync(req, cancel.Token).ConfigureAwait(false);
                 byte[] data = await resp.Content.ReadAsByteArrayAsync(cancel.Token).ConfigureAwait(false);
-                var hs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var h in resp.Headers.Concat(resp.Content.Headers)) hs[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                hs["STATUS"] = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
-                responseHeaders = hs;
                 int code = (int)resp.StatusCode;
                 Finish(data, code >= 200 && code < 300 ? null : code + " " + resp.ReasonPhrase);
             }

@@ -4,7 +4,6 @@ using UnityEngine;
 
 public class tk2dCameraResolutionOverride
 {
-    public string name = "Default";
     public float scale = 1f;
 }
 

@@ -7,57 +7,20 @@ using UnityEngine;
 public class tk2dUIItem : MonoBehaviour
 {
     public GameObject sendMessageTarget;
-    public string SendMessageOnDownMethodName = string.Empty;
-    public string SendMessageOnUpMethodName = string.Empty;
     public string SendMessageOnClickMethodName = string.Empty;
-    public string SendMessageOnReleaseMethodName = string.Empty;
 
-    public event Action OnDown;
-    public event Action OnUp;
-    public event Action OnClick;
-    public event Action OnRelease;
     public event Action<tk2dUIItem> OnDownUIItem;
-    public event Action<tk2dUIItem> OnUpUIItem;
     public event Action<tk2dUIItem> OnClickUIItem;
     public event Action<tk2dUIItem> OnReleaseUIItem;
 
-    public bool IsPressed { get; private set; }
-
-    /// <summary>A full press on the item: down, up, click, release (events, then the message).</summary>
+    /// <summary>A full press on the item: down, click (event, then the message), release.</summary>
     public void SimulateClick()
     {
-        SimulateDown();
-        SimulateUpClickRelease();
-    }
-
-    public void SimulateDown()
-    {
-        IsPressed = true;
-        if (OnDown != null) OnDown();
         if (OnDownUIItem != null) OnDownUIItem(this);
-        DoSendMessage(SendMessageOnDownMethodName);
-    }
-
-    public void SimulateUpClickRelease()
-    {
-        if (!IsPressed)
-            return;
-        if (OnUp != null) OnUp();
-        if (OnUpUIItem != null) OnUpUIItem(this);
-        DoSendMessage(SendMessageOnUpMethodName);
-        if (OnClick != null) OnClick();
         if (OnClickUIItem != null) OnClickUIItem(this);
-        DoSendMessage(SendMessageOnClickMethodName);
-        IsPressed = false;
-        if (OnRelease != null) OnRelease();
+        if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnClickMethodName))
+            sendMessageTarget.SendMessage(SendMessageOnClickMethodName, this, SendMessageOptions.RequireReceiver);
         if (OnReleaseUIItem != null) OnReleaseUIItem(this);
-        DoSendMessage(SendMessageOnReleaseMethodName);
-    }
-
-    void DoSendMessage(string methodName)
-    {
-        if (sendMessageTarget != null && !string.IsNullOrEmpty(methodName))
-            sendMessageTarget.SendMessage(methodName, this, SendMessageOptions.RequireReceiver);
     }
 }
 
@@ -65,47 +28,16 @@ public class tk2dUIToggleButton : MonoBehaviour
 {
     public GameObject sendMessageTarget;
     public string SendMessageOnToggleMethodName = string.Empty;
-    public GameObject offStateGO;
-    public GameObject onStateGO;
 
-    bool isOn = true;
+    /// <summary>Setting it sends no message (as in tk2d).</summary>
+    public bool IsOn { get; set; } = true;
 
-    public event Action<tk2dUIToggleButton> OnToggle;
-
-    /// <summary>Setting it raises OnToggle when it changes, but sends no message (as in tk2d).</summary>
-    public bool IsOn
-    {
-        get { return isOn; }
-        set
-        {
-            if (isOn != value)
-            {
-                isOn = value;
-                SetState();
-                if (OnToggle != null) OnToggle(this);
-            }
-        }
-    }
-
-    /// <summary>A click: flips IsOn, raises OnToggle, then sends SendMessageOnToggleMethodName.</summary>
+    /// <summary>A click: flips IsOn, then sends SendMessageOnToggleMethodName.</summary>
     public void SimulateClick()
     {
-        isOn = !isOn;
-        SetState();
-        if (OnToggle != null) OnToggle(this);
+        IsOn = !IsOn;
         if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnToggleMethodName))
             sendMessageTarget.SendMessage(SendMessageOnToggleMethodName, this, SendMessageOptions.RequireReceiver);
-    }
-
-    void Start()
-    {
-        SetState();
-    }
-
-    void SetState()
-    {
-        if (offStateGO != null && offStateGO.activeSelf == isOn) offStateGO.SetActive(!isOn);
-        if (onStateGO != null && onStateGO.activeSelf != isOn) onStateGO.SetActive(isOn);
     }
 }
 
@@ -124,8 +56,6 @@ public class tk2dUIScrollableArea : MonoBehaviour
     float visibleAreaLength;
     float percent;
     bool isBackgroundButtonDown;
-
-    public event Action<tk2dUIScrollableArea> OnScroll;
 
     public float ContentLength
     {
@@ -228,7 +158,6 @@ public class tk2dUIScrollableArea : MonoBehaviour
 
     void Scrolled()
     {
-        if (OnScroll != null) OnScroll(this);
         if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnScrollMethodName))
             sendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this, SendMessageOptions.RequireReceiver);
     }

@@ -449,7 +449,6 @@ static class StaticReset
                 var kept = fields.Where(f => f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
                 foreach (FieldInfo f in fields.Where(f => !f.IsInitOnly))
                     f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                if (Environment.GetEnvironmentVariable("HOST_DEBUG_RESET") != null) Console.Error.WriteLine("reset " + type.FullName);
                 if (type.TypeInitializer != null) Emit(type, il =>
                 {
                     il.Emit(OpCodes.Ldc_I8, (long)type.TypeInitializer.MethodHandle.GetFunctionPointer());

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -190,7 +189,7 @@ public static class ScreenPrinter
     /// <summary>The on-screen keyboard, URLs opened, notifications scheduled and errors logged since the last print.</summary>
     static void Outside(GameSession s, StringBuilder o)
     {
-        TouchScreenKeyboard keyboard = OpenKeyboard();
+        TouchScreenKeyboard keyboard = EngineHost.OpenKeyboard;
         if (keyboard != null)
             o.AppendLine("[keyboard open] \"" + keyboard.text + "\" (type <text>)");
         for (; s.urlsPrinted < EngineHost.OpenedUrls.Count; s.urlsPrinted++)
@@ -284,13 +283,6 @@ public static class ScreenPrinter
             .Select(b => "Button" + b.number + "(" + b.textNumber.text + (b.spriteButton.color == Color.red ? "*" : "")
                          + (b.spriteButton.color == Color.green ? "+" : "") + ")");
         o.AppendLine("  numbers: " + string.Join(" ", buttons) + " ButtonX(erase" + (gb.currentSelectedNumber == 0 ? "*" : "") + ")   (* selected, + all placed)");
-    }
-
-    /// <summary>The keyboard last opened, while it waits for its text.</summary>
-    static TouchScreenKeyboard OpenKeyboard()
-    {
-        var last = typeof(TouchScreenKeyboard).GetField("last", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) as TouchScreenKeyboard;
-        return last != null && !last.done ? last : null;
     }
 
     static char CageLetter(int id) => id < 26 ? (char)('a' + id) : id < 52 ? (char)('A' + id - 26) : (char)('0' + (id - 52) % 10);

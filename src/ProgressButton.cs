@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A button that shows a turning busy indicator while a request runs.
+/// A button that shows a busy indicator while a request runs.
 /// </summary>
 public class ProgressButton : MonoBehaviour
 {
@@ -10,16 +10,12 @@ public class ProgressButton : MonoBehaviour
     /// The button's own label and sprite, hidden while in progress when asked to.
     /// </summary>
     public GameObject content;
-    public float degreesPerSecond = 360f;
-
-    private bool inProgress;
 
     /// <summary>
-    /// Shows the indicator and starts turning it; hideContent also hides the button's content.
+    /// Shows the indicator; hideContent also hides the button's content.
     /// </summary>
     public void StartProgress(bool hideContent)
     {
-        inProgress = true;
         if (indicator != null)
         {
             indicator.SetActive(true);
@@ -31,11 +27,10 @@ public class ProgressButton : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops turning and shows the content again; the indicator stays until DisableIndicator.
+    /// Shows the content again; the indicator stays until DisableIndicator.
     /// </summary>
     public void StopProgress()
     {
-        inProgress = false;
         if (content != null)
         {
             content.SetActive(true);
@@ -47,14 +42,6 @@ public class ProgressButton : MonoBehaviour
         if (indicator != null)
         {
             indicator.SetActive(false);
-        }
-    }
-
-    private void Update()
-    {
-        if (inProgress && indicator != null)
-        {
-            indicator.transform.Rotate(new Vector3(0f, 0f, -degreesPerSecond * Time.deltaTime));
         }
     }
 }

@@ -9,18 +9,13 @@ public class ScrollHelperBehavior : MonoBehaviour
 {
     public tk2dUIScrollableArea scrollArea;
     public GameObject scrollbar;
-    /// <summary>
-    /// Screen space above and below the area taken by the menu's own header and footer.
-    /// </summary>
-    public float marginTop = 0f;
-    public float marginBottom = 0f;
 
     /// <summary>
-    /// The visible part becomes the screen height between the margins; the scrollbar starts hidden.
+    /// The visible part becomes the screen height; the scrollbar starts hidden.
     /// </summary>
     public void SetupMasksAndScrollbar()
     {
-        scrollArea.VisibleAreaLength = Globals.norvitiaPlatform.ScreenExtendsHeight - marginTop - marginBottom;
+        scrollArea.VisibleAreaLength = Globals.norvitiaPlatform.ScreenExtendsHeight;
         if (scrollbar != null)
         {
             scrollbar.SetActive(false);

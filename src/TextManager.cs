@@ -20,10 +20,6 @@ public class TextManager
     private Dictionary<string, TextCoreItem> texts = new Dictionary<string, TextCoreItem>(StringComparer.OrdinalIgnoreCase);
     private Dictionary<string, TextCoreItem> fallbackTexts = new Dictionary<string, TextCoreItem>(StringComparer.OrdinalIgnoreCase);
 
-    public TextManager()
-    {
-    }
-
     /// <summary>
     /// (Re)loads the texts of the language manager's current language.
     /// </summary>

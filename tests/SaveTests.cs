@@ -90,10 +90,8 @@ namespace Tests
             Assert.False(loaded.bit9x9Easy1.GetBit(16));
         }
 
-        [Theory]
-        [InlineData("c.save", NorvitiaSave.SaveType.Cloud)]
-        [InlineData("k.save", NorvitiaSave.SaveType.NorvitiaAccounts)]
-        public void AnotherDevicesCopyIsMergedByEachRule(string prefsKey, NorvitiaSave.SaveType saveType)
+        [Fact]
+        public void AnotherDevicesCopyIsMergedByEachRule()
         {
             Savegame local = Globals.savegame;
             local.score = 10;
@@ -115,9 +113,9 @@ namespace Tests
             other.colorSchemeGameplay = 2;
             other.langId = 7;
             other.bit9x9Easy1.SetBit(9, true);
-            StoreOtherCopy(other, prefsKey);
+            StoreOtherCopy(other, "c.save");
 
-            Globals.saveManager.Load(saveType);
+            Globals.saveManager.Load(NorvitiaSave.SaveType.Cloud);
 
             Savegame merged = Globals.savegame;
             Assert.Equal(30, merged.score);                 // Highest

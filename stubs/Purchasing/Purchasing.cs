@@ -44,7 +44,7 @@ namespace UnityEngine.Purchasing
 
     public enum InitializationFailureReason { PurchasingUnavailable }
 
-    public enum PurchaseFailureReason { ProductUnavailable, UserCancelled, PaymentDeclined }
+    public enum PurchaseFailureReason { UserCancelled, PaymentDeclined }
 
     public enum PurchaseProcessingResult { Complete }
 
@@ -191,18 +191,8 @@ namespace UnityEngine.Purchasing
 
         public void InitiatePurchase(string productId)
         {
-            Product product = null;
-            foreach (Product p in products.all)
-            {
-                if (p.definition.id == productId)
-                    product = p;
-            }
-            if (product == null)
-            {
-                product = new Product(new ProductDefinition(productId), new ProductMetadata(string.Empty));
-                listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
-                return;
-            }
+            Product product = Array.Find(products.all, p => p.definition.id == productId)
+                              ?? new Product(new ProductDefinition(productId), new ProductMetadata(string.Empty));
             listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
         }
 

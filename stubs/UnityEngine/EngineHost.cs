@@ -100,6 +100,10 @@ namespace UnityEngine
         /// <summary>Completes the last opened TouchScreenKeyboard with that text (null cancels it); false if none is open.</summary>
         public static bool TypeText(string text) => TouchScreenKeyboard.Complete(text);
 
+        /// <summary>The on-screen keyboard that waits for its text, or null.</summary>
+        public static TouchScreenKeyboard OpenKeyboard =>
+            TouchScreenKeyboard.last != null && !TouchScreenKeyboard.last.done ? TouchScreenKeyboard.last : null;
+
         /// <summary>Sends OnApplicationPause(paused) to every active script; going to the
         /// background writes PlayerPrefs, as the engine does on a device (an app in the background may be ended unasked).</summary>
         public static void ApplicationPause(bool paused)

@@ -43,18 +43,8 @@ public class tk2dBaseSprite : MonoBehaviour
     public tk2dSpriteCollectionData Collection;
     public int spriteId;
 
-    Transform cachedTransform;
-
     /// <summary>Project addition: the cached Transform of this sprite.</summary>
-    public Transform transK
-    {
-        get
-        {
-            if (cachedTransform == null)
-                cachedTransform = transform;
-            return cachedTransform;
-        }
-    }
+    public Transform transK => transform;
 
     /// <summary>The definition of the current sprite; a blank one when there is none.</summary>
     public tk2dSpriteDefinition CurrentSprite

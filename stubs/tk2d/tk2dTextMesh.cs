@@ -12,18 +12,8 @@ public class tk2dTextMesh : MonoBehaviour
     public Vector3 scale = Vector3.one;
     public int maxChars = 16;
 
-    Transform cachedTransform;
-
     /// <summary>Project addition: the cached Transform of this text.</summary>
-    public Transform transK
-    {
-        get
-        {
-            if (cachedTransform == null)
-                cachedTransform = transform;
-            return cachedTransform;
-        }
-    }
+    public Transform transK => transform;
 
     /// <summary>Nothing to build; the text is read as it is.</summary>
     public void Commit()

@@ -542,7 +542,7 @@ public class MenuGameplay : MenuBaseBehavior {
 
 	void ButtonShowWordokuWord()
 	{
-		Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.YES_NO, Globals.textManager.GetText("ASK GET HINT"), 
+		Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.YES_NO, Globals.textManager.GetText("ASK SHOW WORD"), 
 			Globals.textManager.GetText("YES"), Globals.textManager.GetText("NO"), OnGetWordokuAnswer);
 	}
 	
@@ -783,6 +783,7 @@ public class MenuGameplay : MenuBaseBehavior {
 	{
 		// Opening any menu cancels a pending cell reveal.
 		Globals.gameBehavior.DisableReveal();
+		goButtonShowWordoku.SetActive(Globals.gameBehavior.puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Wordoku && !Globals.gameBehavior.puzzleSetup.isDailyChallenge);
 		
 		// Show info for this puzzle
 		if (Globals.gameBehavior.puzzleSetup.isDailyChallenge)

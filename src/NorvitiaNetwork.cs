@@ -366,7 +366,6 @@ public class NorvitiaNetwork : MonoBehaviour
             if (!string.IsNullOrEmpty(optionsString))
             {
                 OnlineOptions.ProcessText(optionsString);
-                Globals.adminBehavior.SendMessage("OnOnlineOptionsReturn", true);
             }
 
             // OnlineOptions
@@ -382,6 +381,7 @@ public class NorvitiaNetwork : MonoBehaviour
                     }
                 }
             }
+            Globals.adminBehavior.SendMessage("OnOnlineOptionsReturn", true);
            
             // Check to display ads
 

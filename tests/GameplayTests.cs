@@ -42,7 +42,7 @@ namespace Tests
             Assert.Matches(@"Button1\([A-Z]\) Button2\([A-Z]\)", screen);
             Assert.All(Grid(screen).Cast<string>(), c => Assert.Matches("^[A-Z.]!?$", c));
 
-            s.Do("press Gameplay ButtonMenu", "press Gameplay ButtonShowWordokuWord");
+            Assert.Contains(Text("ASK SHOW WORD"), s.Do("press Gameplay ButtonMenu", "press Gameplay ButtonShowWordokuWord"));
             screen = s.Do(Yes);
 
             Assert.Equal(word, string.Concat(Enumerable.Range(1, 9).Select(i => Cell(screen, i, i))));
@@ -132,7 +132,9 @@ namespace Tests
             var (x, y) = EmptyCells(s.StartGame()).First();
             s.Do("press Gameplay Button" + s.Solution()[x - 1, y - 1], $"tap {x} {y}");
 
-            Assert.Contains("textMenuPuzzleInfo: Puzzle # 1 (", s.Do("key Escape"));
+            string menu = s.Do("key Escape");
+            Assert.Contains("textMenuPuzzleInfo: Puzzle # 1 (", menu);
+            Assert.DoesNotContain("ButtonShowWordokuWord", menu);
             Assert.Contains(Text("ASK RESTART"), s.Do("press Gameplay ButtonRestart"));
             Assert.Equal(".", Cell(s.Do(Yes), x, y));
 

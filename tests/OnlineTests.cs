@@ -151,7 +151,7 @@ namespace Tests
         [Fact]
         public void AForcedUpdateAsksToUpgradeAndQuits()
         {
-            GameSession session = TestGame.Start(server: Server(("desktop_feed.txt", "feed\n[options]\nforceUpdateVersion=44\n")));
+            GameSession session = TestGame.Start(server: Server(("desktop_feed.txt", "feed\n[options]\nforceUpdateVersion=44;updatecheck=45;\n")));
             Assert.Contains("This version is too old.", session.Do("wait 2"));
 
             session.Do("press the_messageBoxBehavior ButtonConfirm");

@@ -43,6 +43,8 @@ public class AdminBehavior : NorvitiaMonoBehaviour
 
     public bool isConnectedToServer { get; set; }
 
+    private int lastScreenWidth, lastScreenHeight;
+
     /// <summary>
     /// Globals and the save manager are filled here, before any Start runs, so other components can
     /// read them from their own Start.
@@ -543,8 +545,6 @@ public class AdminBehavior : NorvitiaMonoBehaviour
         Globals.Log("Resized window. " + GameCamera.pixelWidth + "x" + GameCamera.pixelHeight);
     }
 	
-    private int lastScreenWidth, lastScreenHeight;
-
     private void UpdateResize()
     {
         if (lastScreenWidth > 0 && (lastScreenWidth != Screen.width || lastScreenHeight != Screen.height))

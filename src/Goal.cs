@@ -40,12 +40,12 @@ public class Goal
     /// <summary>
     /// Progress and obtained keep the higher value of the two copies, so a goal reached on any
     /// device stays reached; reported counts this device's reports and stays local. A missing key
-    /// keeps the current value.
+    /// reads as a new player's.
     /// </summary>
     public void Load(string prefix, NorvitiaSave.SaveType saveType)
     {
-        progress = NorvitiaSave.GetInt(prefix + _internalID + ".progress", progress, saveType, NorvitiaSave.OverwriteWith.Highest);
-        obtained = NorvitiaSave.GetBool(prefix + _internalID + ".obtained", obtained, saveType, NorvitiaSave.OverwriteWith.Highest);
-        reported = NorvitiaSave.GetInt(prefix + _internalID + ".reported", reported);
+        progress = NorvitiaSave.GetInt(prefix + _internalID + ".progress", 0, saveType, NorvitiaSave.OverwriteWith.Highest);
+        obtained = NorvitiaSave.GetBool(prefix + _internalID + ".obtained", false, saveType, NorvitiaSave.OverwriteWith.Highest);
+        reported = NorvitiaSave.GetInt(prefix + _internalID + ".reported", 0);
     }
 }

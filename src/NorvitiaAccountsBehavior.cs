@@ -1071,7 +1071,16 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 		{
 		case 1:
 		case 2:
-			Debug.Log("Reset lokal save her!");
+			Globals.saveManager.ClearSavegameItems();
+			Globals.savegame = new Savegame();
+			NorvitiaSave.SetBool("krxacc.hasAccount", hasAccount);
+			NorvitiaSave.SetString("krxacc.accEmail", email);
+			NorvitiaSave.SetInt("krxacc.id", id);
+			NorvitiaSave.SetInt("krxacc.did2", did2);
+			NorvitiaSave.SetInt("krxacc.savenumber", savenumber);
+			Globals.saveManager.SaveItems(false);
+			Globals.saveManager.Load(NorvitiaSave.SaveType.Local);
+			Globals.saveManager.Save(false);
 			Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, Globals.textManager.GetText("ACC SAVE RESET"));
 			break;
 		case 0:

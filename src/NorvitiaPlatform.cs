@@ -168,17 +168,8 @@ public class NorvitiaPlatform
         ScreenWidth = (cam != null) ? cam.pixelWidth : Screen.width;
         ScreenHeight = (cam != null) ? cam.pixelHeight : Screen.height;
 
-        if (tkCam != null)
-        {
-            ScreenExtendsWidth = tkCam.ScreenExtents.width;
-            ScreenExtendsHeight = tkCam.ScreenExtents.height;
-        }
-        else
-        {
-            float scale = (screenVariation == ScreenVariation.LessThan2_3) ? ScreenHeight / OriginalScreenHeight : ScreenWidth / OriginalScreenWidth;
-            ScreenExtendsWidth = ScreenWidth / scale;
-            ScreenExtendsHeight = ScreenHeight / scale;
-        }
+        ScreenExtendsWidth = tkCam.ScreenExtents.width;
+        ScreenExtendsHeight = tkCam.ScreenExtents.height;
     }
 
     public void SetLowerFramerate()

@@ -81,6 +81,7 @@ namespace Tests
             // Offline, the sync stays quiet at the start; the accounts screen says there is no internet.
             GameSession offline = TestGame.Start(data1);
             Assert.True(Globals.norvitiaAccountsBehavior.hasAccount);
+            Assert.NotNull(server.Accounts.Single().Save);
             Assert.DoesNotContain("[message box]", offline.Screen());
             Assert.Contains("No internet connection.", OpenAccounts(offline));
             Assert.Equal("Settings", offline.Menu);
@@ -103,22 +104,37 @@ namespace Tests
         [Fact]
         public void ResetRemoveRetrieveAndDeleteAreAnswered()
         {
-            GameSession session = TestGame.Start(server: Server());
+            string url = Server(), data = TestGame.NewDataFolder();
+            GameSession session = TestGame.Start(data, server: url);
+            session.StartGame();
+            session.Solve();
+            session.Do("press Gameplay ButtonWonMainMenu");
             Register(session, "ann@example.com");
+            string pwd = Globals.norvitiaAccountsBehavior.userPwd;
             session.Do("press the_messageBoxBehavior ButtonConfirm", "press NorvitiaAccountsBehavior ButtonForceSave");
             Assert.NotNull(server.Accounts.Single().Save);
 
             session.Do("press NorvitiaAccountsBehavior ButtonResetProgress");
             Assert.Contains("Your progress is reset.", session.Do("press NorvitiaAccountsBehavior ButtonConfirmChoiceYes"));
             Assert.Null(server.Accounts.Single().Save);
+            Assert.DoesNotContain(Globals.goalBehavior.goals, g => g.obtained);
+            Assert.Contains("Pack1(A 0%)", session.Do("press the_messageBoxBehavior ButtonConfirm", "key Escape", "key Escape",
+                                                      "press MainMenu ButtonPlay", "press SelectMode ButtonSeeAllPuzzles"));
+            session.Run("quit");
 
-            session.Do("press the_messageBoxBehavior ButtonConfirm", "press NorvitiaAccountsBehavior ButtonDeleteAccount",
+            session = TestGame.Start(data, server: url);
+            Assert.True(Globals.norvitiaAccountsBehavior.hasAccount);
+            Assert.NotNull(server.Accounts.Single().Save);
+            OpenAccounts(session);
+            session.Do("press NorvitiaAccountsBehavior ButtonDeleteAccount",
                        "press NorvitiaAccountsBehavior ButtonDeleteAccount_Remove");
             Assert.Contains("This device is removed", session.Do("press the_messageBoxBehavior ButtonConfirm"));
             session.Do("press the_messageBoxBehavior ButtonConfirm");
             Assert.Equal("Main", session.Menu);
             Assert.Empty(server.Accounts.Single().Devices);
 
+            // A new folder signing in gets the reset progress, which the restarted device uploaded.
+            session = TestGame.Start(server: url);
             OpenAccounts(session);
             session.Do("press NorvitiaAccountsBehavior ButtonAlreadyHaveAccount", "press NorvitiaAccountsBehavior ButtonRetrievePwd",
                        "click inputRetrievePwdEmail", "type bob@example.com");
@@ -127,7 +143,8 @@ namespace Tests
             Assert.Contains("Your password is sent", session.Do("press NorvitiaAccountsBehavior ButtonSubmitRetrievePwd"));
 
             session.Do("press the_messageBoxBehavior ButtonConfirm");
-            LogIn(session, "ann@example.com", Globals.norvitiaAccountsBehavior.userPwd);
+            LogIn(session, "ann@example.com", pwd);
+            Assert.Equal(0, Globals.savegame.numPuzzlesCompleted);
             session.Do("press NorvitiaAccountsBehavior ButtonDeleteAccount", "press NorvitiaAccountsBehavior ButtonDeleteAccount_Delete");
             Assert.Contains("Your account is deleted.", session.Do("press the_messageBoxBehavior ButtonConfirm"));
             Assert.Empty(server.Accounts);

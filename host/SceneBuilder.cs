@@ -265,14 +265,17 @@ public static class SceneBuilder
             case MenuHelpGameplay help:
                 Scroll(help.scrollContents, help, "OnScroll");
                 help.scrollHelper.scrollArea = help.scrollContents;
-                // The page scrolls: its texts, pictures and buttons sit in the content; headings carry their text.
+                // The page scrolls: its texts, pictures and buttons sit in the content; each text carries its key.
                 foreach (FieldInfo f in Fields(typeof(MenuHelpGameplay)).Where(f => f.Name.StartsWith("text") || f.Name.Contains("Image") || f.Name.EndsWith("Button")))
                 {
                     GameObject part = ((Component)f.GetValue(help)).gameObject;
                     part.transform.SetParent(help.scrollContents.contentContainer.transform, false);
-                    if (f.Name.EndsWith("Heading")) part.AddComponent<TextBehavior>().TextID = "HELP " + f.Name.Substring(4, f.Name.Length - 11).ToUpper();
+                    if (f.Name.StartsWith("text")) part.AddComponent<TextBehavior>().TextID = "HELP " + f.Name.Substring(4).Replace("Heading", "").Replace("Part", " ").Replace("Help", " TEXT").ToUpper();
                     if (f.Name.Contains("Image")) part.AddComponent<tk2dSlicedSprite>().dimensions = new Vector2(400f, f.Name.StartsWith("transKiller") ? 480f : 320f);
                 }
+                break;
+            case MessageBoxBehaviour messageBox:
+                messageBox.LabelMessageRate.gameObject.AddComponent<TextBehavior>().TextID = "MSG RATE";
                 break;
             case SelectLevelItem item:
                 item.uiItem = item.GetComponent<tk2dUIItem>();

@@ -155,7 +155,7 @@ public static class ScreenPrinter
     static void MessageBox(string title, MessageBoxBehaviour box, StringBuilder o)
     {
         if (box == null || !box.transMessageBox.gameObject.activeInHierarchy) return;
-        o.AppendLine("[" + title + " box]" + (box.MsgBoxType == MessageBoxBehaviour.MSGBOX_TYPE.RATE ? " rate the game?" : ""));
+        o.AppendLine("[" + title + " box]");
         Describe(box.transMessageBox.gameObject, o);
     }
 

@@ -15,6 +15,7 @@ namespace Tests
     public class MenuTests : IDisposable
     {
         const string Ok = "press the_messageBoxBehavior ButtonConfirm";
+        const string Rate = "LabelMessageRate: Do you enjoy the game?";
         StandInServer server;
         string feed;
 
@@ -173,7 +174,9 @@ namespace Tests
         {
             GameSession s = TestGame.Start();
             s.Do("press MainMenu ButtonHelp");
-            Assert.Contains("scrolled 0%, top: Classic and mini sudoku", s.Do("press HelpSelectMode ButtonHowToPlay"));
+            string page = s.Do("press HelpSelectMode ButtonHowToPlay");
+            Assert.Contains("scrolled 0%, top: Classic and mini sudoku", page);
+            Assert.Equal(10, Regex.Matches(page, @"text\w+(Part\d|Help): \S").Count);
             s.Do("key Escape", "key Escape", "press MainMenu ButtonPlay", "press SelectMode ButtonComboGameMode", "press SelectMode ButtonKiller");
 
             Assert.Contains("add up to its sum", s.Do("press SelectMode ButtonStartGame"));
@@ -202,7 +205,7 @@ namespace Tests
             Assert.Contains("[ad] ShowInterstitialIronsource(true)", Code(s, "adironsource"));
             Assert.Contains("[ad] ShowInterstitialAdmob(true)", Code(s, "adadmob"));
             Assert.Contains("[ad] ShowBannerAd(true, true)", Code(s, "adbanner"));
-            Assert.Contains("[message box] rate the game?", Code(s, "rate"));
+            Assert.Contains("[message box]\n  " + Rate, Code(s, "rate"));
             s.Do("press the_messageBoxBehavior ButtonRateNo");
             Assert.False(Globals.savegame.rateShow);
 
@@ -251,17 +254,17 @@ namespace Tests
             GameSession s = TestGame.Start(platform: "android", server: Server(("android_feed.txt", "feed\n[options]\nshowrating=1\n")));
             s.StartGame("mini");
             Globals.savegame.rateAskCount = 4;   // as after four wins
-            Assert.DoesNotContain("rate the game?", s.Solve());
-            Assert.Contains("rate the game?", Next(s));
+            Assert.DoesNotContain(Rate, s.Solve());
+            Assert.Contains(Rate, Next(s));
 
             s.Do("press the_messageBoxBehavior ButtonRateMaybe");
             Globals.savegame.rateAskCount = 5;
-            Assert.Contains("rate the game?", Next(s));
+            Assert.Contains(Rate, Next(s));
             Assert.Contains("[url opened] market://details?id=", s.Do("press the_messageBoxBehavior ButtonRateYes"));
-            Assert.DoesNotContain("rate the game?", s.Do("pause", "resume"));
+            Assert.DoesNotContain(Rate, s.Do("pause", "resume"));
 
             Globals.savegame.rateAskCount = 5;
-            Assert.DoesNotContain("rate the game?", Next(s));
+            Assert.DoesNotContain(Rate, Next(s));
         }
 
         #region Rules the jobs rest on

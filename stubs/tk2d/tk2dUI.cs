@@ -94,7 +94,8 @@ public class tk2dUIScrollableArea : MonoBehaviour
         }
     }
 
-    /// <summary>Release: if a swipe is in progress the content coasts by swipeCurrVelocity.</summary>
+    /// <summary>Release: if a swipe is in progress the content coasts by swipeCurrVelocity (hundredths of the content a second,
+    /// slowing to a stop after about a third of a second's worth).</summary>
     public void BackgroundButtonRelease()
     {
         isBackgroundButtonDown = false;
@@ -109,9 +110,9 @@ public class tk2dUIScrollableArea : MonoBehaviour
         float threshold = visibleAreaLength * 0.001f;
         if (swipeCurrVelocity != 0f)
         {
-            dest += swipeCurrVelocity * Time.deltaTime * 20f;
+            dest += swipeCurrVelocity * Time.deltaTime * contentLength / 100f;
             if (Mathf.Abs(swipeCurrVelocity) > threshold)
-                swipeCurrVelocity = Mathf.Lerp(swipeCurrVelocity, 0f, Time.deltaTime * 2.5f);
+                swipeCurrVelocity = Mathf.Lerp(swipeCurrVelocity, 0f, Time.deltaTime * 3.14f);
             else
                 swipeCurrVelocity = 0f;
         }

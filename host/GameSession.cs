@@ -118,6 +118,8 @@ public sealed class GameSession
                 case "drag" when a.Length == 3: return Drag(Float(a[1]), Float(a[2]));
                 case "key" when a.Length == 2:
                     if (!Enum.TryParse(a[1], true, out KeyCode key)) return "no such key: " + a[1];
+                    // As on a device, the back key first closes an open on-screen keyboard, cancelled.
+                    if (key == KeyCode.Escape && EngineHost.TypeText(null)) { Settle(1f); return null; }
                     EngineHost.PressKey(key);
                     KeyToBoard(key);
                     Settle(1f);

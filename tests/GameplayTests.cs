@@ -185,6 +185,13 @@ namespace Tests
                 if (parts[0].StartsWith("key ")) Assert.DoesNotContain(" box]", screen);   // Return and Escape answered the boxes
             }
             Assert.False(s.HasQuit);
+
+            // The back key first closes the on-screen keyboard (the credits code), cancelled, and goes no further.
+            s.Do(new[] { "press MainMenu ButtonHelp", "press HelpSelectMode ButtonCredits" }.Concat(Enumerable.Repeat("press Credits ButtonCode", 5)).Append(Yes).ToArray());
+            UnityEngine.TouchScreenKeyboard keyboard = UnityEngine.EngineHost.OpenKeyboard;
+            Assert.DoesNotContain("[keyboard open]", s.Do("key Escape"));
+            Assert.True(keyboard.wasCanceled);
+            Assert.Equal("Credits", s.Menu);
         }
 
         [Fact]

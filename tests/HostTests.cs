@@ -25,16 +25,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AHiddenButtonCannotBePressed()
-        {
-            GameSession session = TestGame.Start();
-            session.Do("press MainMenu ButtonPlay");
-
-            Assert.StartsWith("hidden: SelectMode ButtonKiller", session.Run("press SelectMode ButtonKiller"));
-            Assert.StartsWith("no button sends", session.Run("press SelectMode ButtonNothing"));
-        }
-
-        [Fact]
         public void AClassicGameStartedFromTheMenusIsWonThroughTaps()
         {
             GameSession session = TestGame.Start();

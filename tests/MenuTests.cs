@@ -238,8 +238,10 @@ namespace Tests
             Assert.StartsWith("hidden: Upgrade ButtonCode", s.Run("press Upgrade ButtonCode"));
             Assert.Contains("[url opened] http://www.norvitia.example/sudokuepic/?pc", s.Do("press Upgrade ButtonUpgrade"));
 
-            s = TestGame.Start(platform: "android", server: Server());
-            s.Do("press MainMenu ButtonUpgrade");
+            // The stand-in server leaves a feed's unlock code out, so the code button stays hidden.
+            s = TestGame.Start(platform: "android", server: Server(("android_feed.txt", "feed\n[options]\nshowrating=1;code=zzzq;codeMessage=Thanks!\n")));
+            s.Do("wait 2", "press MainMenu ButtonUpgrade");
+            Assert.Equal(1, OnlineOptions.showrating);
             Assert.Contains("The purchase failed.", s.Do("press Upgrade ButtonUpgrade"));
             Assert.Contains("Restoring the purchase failed.", s.Do(Ok, "press Upgrade ButtonRestore"));
             Assert.StartsWith("hidden: Upgrade ButtonCode", s.Run("press Upgrade ButtonCode"));

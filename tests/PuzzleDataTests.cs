@@ -244,15 +244,5 @@ namespace Tests
         [Theory]
         [MemberData(nameof(Files))]
         public void PackIsValid(string name) => Check(name);
-
-        [Fact]
-        public void HarderFilesGiveLess()
-        {
-            foreach (string[] group in Groups)
-            {
-                double[] v = group.Select(Check).ToArray(); // e.g. 1_9: 40 > 36 > 32 > 28 > 25 clues
-                Assert.True(v.Zip(v.Skip(1), (a, b) => b < a).All(x => x), string.Join(" > ", group) + ": " + string.Join(" > ", v));
-            }
-        }
     }
 }

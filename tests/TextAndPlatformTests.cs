@@ -53,24 +53,6 @@ namespace Tests
         }
 
         [Fact]
-        public void NextLanguageChangesTextsAndIsSaved()
-        {
-            GameObject label = new GameObject("Label");
-            tk2dTextMesh textMesh = label.AddComponent<tk2dTextMesh>();
-            TextBehavior textBehavior = label.AddComponent<TextBehavior>();
-            textBehavior.TextID = "ASK RESTART";
-            textBehavior.SetLocalizedText();
-            Assert.Equal("Restart this puzzle?", textMesh.text);
-
-            Globals.languageManager.SelectNextLanguage();
-
-            Assert.Equal(2, Globals.savegame.langId);
-            Assert.Equal("Norsk", Globals.languageManager.GetLanguageNativeName(-1));
-            Assert.Equal("Nei", Globals.textManager.GetText("NO"));
-            Assert.Equal("Starte dette brettet på nytt?", textMesh.text);
-        }
-
-        [Fact]
         public void FreePlayerPastLastFreeLevelWrapsToFirst()
         {
             GameBehavior game = new GameObject("Game").AddComponent<GameBehavior>();

@@ -2,7 +2,8 @@
 // support web server (logerror.php, logmail.php, uploadsave.php, downloadsave.php) and the feed
 // server (…feed.txt and promotion images, served from a local folder). A plain HTTP server on
 // 127.0.0.1 only; it routes by path alone because the game's WWW stand-in swaps scheme, host and
-// port of every URL for BaseUrl. It ships no feed files and never serves an unlock code (code.txt).
+// port of every URL for BaseUrl. It ships no feed files and never serves an unlock code (code.txt,
+// nor a feed's code and codeMessage options).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -166,6 +167,8 @@ namespace StandIn
             string file = Path.Combine(feedFolder, name);
             if (!File.Exists(file)) return Send(response, 404, "not found");
             byte[] bytes = File.ReadAllBytes(file);
+            if (name.ToLowerInvariant().EndsWith("feed.txt"))
+                bytes = Encoding.UTF8.GetBytes(WithoutCode(Encoding.UTF8.GetString(bytes)));
             switch (Path.GetExtension(name).ToLowerInvariant())
             {
                 case ".png": response.ContentType = "image/png"; break;
@@ -174,6 +177,27 @@ namespace StandIn
                 default: response.ContentType = "application/octet-stream"; break;
             }
             return Write(response, 200, bytes);
+        }
+
+        /// <summary>The feed with its options sections' code and codeMessage entries left out (their line breaks stay), read
+        /// as the game reads it: a section starts at a line (after the first) beginning with '[', entries end at ';'.</summary>
+        private static string WithoutCode(string feed)
+        {
+            string[] sections = System.Text.RegularExpressions.Regex.Split(feed, @"(?<=[\r\n])(?=\[)");
+            for (int i = 1; i < sections.Length; i++)
+            {
+                int body = sections[i].IndexOfAny(new[] { '\r', '\n' }) + 1;
+                if (body == 0 || !sections[i].Substring(0, body).ToLowerInvariant().Contains("options")) continue;
+                string[] entries = sections[i].Substring(body).Split(';');
+                for (int e = 0; e < entries.Length; e++)
+                {
+                    string key = entries[e].Replace("\r", "").Replace("\n", "").Split('=')[0].Trim();
+                    if (key == "code" || key == "codeMessage")
+                        entries[e] = new string(entries[e].Where(c => c == '\r' || c == '\n').ToArray());
+                }
+                sections[i] = sections[i].Substring(0, body) + string.Join(";", entries);
+            }
+            return string.Concat(sections);
         }
 
         private static int Send(HttpListenerResponse response, int status, string text)

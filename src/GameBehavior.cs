@@ -3501,7 +3501,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                             currentKiller.cages[cageId].sumObject.textSum.text = "" + currentKiller.cages[cageId].sum;
                         }
 
-                        textMarkupCells[j, i].Commit();
+                        currentKiller.cages[cageId].sumObject.textSum.Commit();
                     }
                 }
             }
@@ -3546,8 +3546,6 @@ public class GameBehavior : NorvitiaMonoBehaviour
                 CellNumberColor(x, y, ColorOriginalNumber);
             }
         }
-
-        SetNextLevel();
 
         int added = 0;
         bool allstarshere = false;
@@ -3610,6 +3608,8 @@ public class GameBehavior : NorvitiaMonoBehaviour
                 { "Time", Mathf.RoundToInt(Globals.gameBehavior.timerGame.GetClockSeconds() / 60f) },
                 { "Stars", (firstStarWillAdd ? 1 : 0) + (secondStarWillAdd ? 1 : 0) }
             });
+
+        SetNextLevel();
 
         if (puzzleSetup.isDailyChallenge)
         {

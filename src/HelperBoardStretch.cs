@@ -363,7 +363,7 @@ public class HelperBoardStretch : MonoBehaviour
                     tile.localPosition = new Vector3(
                         Mathf.RoundToInt(x * cellPixelSize) - 1,
                         Mathf.RoundToInt(((-1) * y * cellPixelSize)),
-                        transKillerBackground.localPosition.x - 0.1f);
+                        transKillerBackground.localPosition.z - 0.1f);
 
                     // The prefab art is 32 units wide, so this scale makes one tile fill one cell.
                     // For example, 71.1 / 32 ≈ 2.22.

@@ -51,7 +51,6 @@ public class KxInput : MonoBehaviour, IPointerClickHandler, IPointerDownHandler,
 
     public void OnPointerUp(PointerEventData eventData)
     {
-        didLongClick = false;
         isPointerDown = false;
     }
 }

@@ -735,6 +735,8 @@ public class MenuGameplay : MenuBaseBehavior {
 		spriteIngamePopupMenuDarkenedBackground.DOColor(new Color(0, 0, 0, 0.0f), 0.2f).SetAutoKill();
 		
 		StartCoroutine(Globals.adminBehavior.DelayedCoroutine(()=>{	
+			// A menu opened again in the meantime stays.
+			if (_isShowingPopupMenu) return;
 			transIngamePopupMenu.gameObject.SetActive(false);
 			spriteIngamePopupMenuDarkenedBackground.gameObject.SetActive(false);
 			
@@ -764,6 +766,8 @@ public class MenuGameplay : MenuBaseBehavior {
 		spriteIngamePopupMenuDarkenedBackground.DOColor(new Color(0, 0, 0, 0.0f), 0.2f).SetAutoKill();
 		
 		StartCoroutine(Globals.adminBehavior.DelayedCoroutine(()=>{	
+			// A menu opened again in the meantime stays.
+			if (_isShowingGameplayMenu) return;
 			transIngameGameplayMenu.gameObject.SetActive(false);
 			spriteIngamePopupMenuDarkenedBackground.gameObject.SetActive(false);
 			

@@ -63,6 +63,8 @@ public class MessageBoxBehaviour : MonoBehaviour
 	/// </summary>
 	public void Show( MSGBOX_TYPE theType, string message, string buttonOKConfirm = "", string buttonCancel = "", Action<MSGBOX_RESULT> doOnComplete = null, Action onClickedOutsideButtons = null, bool dontCloseOnClick = false )
 	{
+		// A box still closing finishes closing first, so its end does not hide this one.
+		this.transContents.DOComplete();
 		this.MsgBoxType							= theType;
 		this.OnComplete							= doOnComplete;
 		this.OnClickedOusideButtons				= onClickedOutsideButtons;
@@ -173,7 +175,7 @@ public class MessageBoxBehaviour : MonoBehaviour
 				{
 					this.TweenTextCursor.Kill( false );
 				}
-				this.TweenTextCursor			= DOTween.Sequence();
+				this.TweenTextCursor			= DOTween.Sequence().SetAutoKill( false );
 				this.TweenTextCursor.OnComplete( this.OnCompleteTweenCursor );
 				// Blink cycle: after 0.5 s the cursor turns yellow, then after another 0.5 s it
 				// goes fully transparent; each change takes 0.01 s.
@@ -235,7 +237,7 @@ public class MessageBoxBehaviour : MonoBehaviour
 
 	public void OnCompleteTweenCursor()
 	{
-		this.TweenTextCursor.Play();
+		this.TweenTextCursor.Restart();
 	}
 
 	public void InvokeSetTextFocus()

@@ -23,8 +23,8 @@ public class MoveDownOnPaid : MonoBehaviour
             if (guiAnchor != null)
             {
                 
-                // Moves up the screen when the anchor offset is used, for example y 20 becomes -80
-                // with the default 100.
+                // The anchor's y grows upwards, so this moves down as well, for example y 20 becomes
+                // -80 with the default 100.
                 guiAnchor.anchorOffset = new Vector2(guiAnchor.anchorOffset.x, guiAnchor.anchorOffset.y - moveAmount);
             }
             else

@@ -728,11 +728,11 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 		www = new WWW(RequestURL, form);
 		timeLastRequestSent = DateTime.Now;
 		lastRequestSent = reqType;
-		StartCoroutine(WaitForResponse());
+		StartCoroutine(WaitForResponse(www));
 		Debug.Log("Request sent: " + reqType);
 	}
 
-	private IEnumerator WaitForResponse()
+	private IEnumerator WaitForResponse(WWW www)
 	{
 		TimeSpan timeout = new TimeSpan(0, 0, 25);
 		while (true)
@@ -762,6 +762,7 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 					www = null;
 				}
 				FadeOutWaiting();
+				nextAction = NextAction.None;
 				if (lastRequestSent == NorvitiaCommon.RequestType.RegisterNewUser)
 				{
 					Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, Globals.textManager.GetText("ACC CREATE TIMEOUT"));

@@ -63,7 +63,7 @@ public class NorvitiaAdBanner : MonoBehaviour
 
 
             // check if the promo has been clicked already
-            if (promoAlreadyClicked.Contains(this.PromoId) == false)
+            if ((promoAlreadyClicked + "|").Contains("|" + this.PromoId + "|") == false)
             {
                 this.openUrl = lines[1];
                 this.imageUrl = lines[2];
@@ -76,7 +76,7 @@ public class NorvitiaAdBanner : MonoBehaviour
                     for (int i = 3; i < lines.GetUpperBound(0) + 1; i++)
                     {
                         // we found an image for current language
-                        if (lines[i].ToLower().Contains(Globals.languageManager.GetCurrentLanguageString(-1).ToLower()))
+                        if (lines[i].ToLower().StartsWith(Globals.languageManager.GetCurrentLanguageString(-1).ToLower() + "="))
                         {
                             // For language "en", "en=pic.png" becomes "pic.png".
                             this.imageUrl = lines[i].ToLower().Replace(Globals.languageManager.GetCurrentLanguageString(-1).ToLower() + "=", string.Empty);

@@ -161,7 +161,7 @@ public class NorvitiaAdInterstitial : MonoBehaviour
 
 
             // check if the promo has been clicked already
-            if (promoAlreadyClicked.Contains(this.promoId) == false)
+            if ((promoAlreadyClicked + "|").Contains("|" + this.promoId + "|") == false)
             {
                 this.openUrl = lines[1];
                 this.imageUrl = lines[2];
@@ -175,7 +175,7 @@ public class NorvitiaAdInterstitial : MonoBehaviour
                     for (int i = 4; i < lines.GetUpperBound(0) + 1; i += 2)
                     {
                         // we found an image for current language
-                        if ((i < lines.GetUpperBound(0)) && lines[i].ToLower().Contains(Globals.languageManager.GetCurrentLanguageString(-1).ToLower()))
+                        if ((i < lines.GetUpperBound(0)) && lines[i].ToLower().StartsWith(Globals.languageManager.GetCurrentLanguageString(-1).ToLower() + "="))
                         {
                             // For language "en", "en=pic.png" becomes "pic.png".
                             this.imageUrl = lines[i].ToLower().Replace(Globals.languageManager.GetCurrentLanguageString(-1).ToLower() + "=", string.Empty);

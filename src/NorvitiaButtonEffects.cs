@@ -21,12 +21,12 @@ public class NorvitiaButtonEffects : NorvitiaMonoBehaviour
     {
         if (theSprite == null) return;
 
+        prevColorTouchHold = theSprite.color;
         StartCoroutine(Globals.adminBehavior.DelayedCoroutine(() => 
         {
             switch (styleType)
             {
                 case StyleType.ColorDecrease:
-                    prevColorTouchHold = theSprite.color;
                     // Scales every channel including alpha, so white (1,1,1,1) becomes
                     // (0.7,0.7,0.7,0.7).
                     theSprite.color *= 0.7f;
@@ -39,6 +39,8 @@ public class NorvitiaButtonEffects : NorvitiaMonoBehaviour
     {
         if (theSprite == null) return;
 
+        // A release before the delayed darkening cancels it.
+        StopAllCoroutines();
         switch (styleType)
         {
             case StyleType.ColorDecrease:

@@ -58,8 +58,8 @@ public class NorvitiaNetwork : MonoBehaviour
             Globals.savegame.rateAskCount = Globals.savegame.rateAskCount + 1;
             if ( Globals.savegame.rateAskCount >= ASKRATE_COUNT && OnlineOptions.showrating == 1 && showMessage)
             {
-                StopAllCoroutines();
-                StartCoroutine(ThreadShowMessageBox());
+                StopCoroutine("ThreadShowMessageBox");
+                StartCoroutine("ThreadShowMessageBox");
             }
         }
     }

@@ -167,9 +167,7 @@ public class OnlineOptions
 		interstitialsetup2 = NorvitiaSave.GetString ("s.oo.interstitialsetup2", interstitialsetup2, NorvitiaSave.SaveType.Local);
 		urlOnlineHelp = NorvitiaSave.GetString ("s.oo.urlOnlineHelp", urlOnlineHelp, NorvitiaSave.SaveType.Local);
 		code = NorvitiaSave.GetString ("s.oo.code", code, NorvitiaSave.SaveType.Local);
-		// The fallback here is code, not codeMessage, so a missing codeMessage entry loads the
-		// value of code.
-		codeMessage = NorvitiaSave.GetString ("s.oo.codeMessage", code, NorvitiaSave.SaveType.Local);
+		codeMessage = NorvitiaSave.GetString ("s.oo.codeMessage", codeMessage, NorvitiaSave.SaveType.Local);
 		updatecheck = NorvitiaSave.GetInt ("s.oo.updatecheck", updatecheck, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		showadnewgame = NorvitiaSave.GetInt ("s.oo.showadnewgame", showadnewgame, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);
 		numsecsadnewgame = NorvitiaSave.GetInt ("s.oo.numsecsadnewgame", numsecsadnewgame, NorvitiaSave.SaveType.Local, NorvitiaSave.OverwriteWith.CurrentSavetype);

@@ -60,7 +60,7 @@ public class PopupMessageBehaviour : NorvitiaMonoBehaviour
 			// Set the icon
 			if( string.IsNullOrEmpty( newItem.Icon ) == false )
 				this.SpriteIcon.SetSprite( newItem.Icon );
-			this.TransformIcon.localRotation		= new Quaternion( 0f, 0f, 0f, 0f );
+			this.TransformIcon.localRotation		= Quaternion.identity;
 
 			this.rotateIcon							= newItem.RotateIcon;
 

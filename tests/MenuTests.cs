@@ -108,6 +108,12 @@ namespace Tests
             Assert.Contains("Pack1(A 1%)  Pack2(B 0%)", screen);
 
             Assert.Matches(@"0:#1 \d\d:\d\d \*\*  1:#2 --:-- --", s.Do("click Pack1", Ok));
+
+            // The last free level, whose win moves play back to the first, keeps its own time and stars.
+            s.Do("click 99");
+            s.Solve();
+            screen = s.Do("press Gameplay ButtonWonMainMenu", "press MainMenu ButtonPlay", "press SelectMode ButtonSeeAllPuzzles", "click Pack1");
+            Assert.Matches(@"99:#100 \d\d:\d\d \*\*", screen);
         }
 
         [Fact]

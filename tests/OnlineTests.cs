@@ -73,9 +73,8 @@ namespace Tests
             second.Do("press Settings ButtonNorvitiaAccounts", "press NorvitiaAccountsBehavior ButtonForceSave");
             second.Run("quit");
 
-            // The first folder's older save is refused; it fetches the newer one in the background on resuming.
+            // The first folder's older save is refused; it fetches the newer one in the background at the start.
             GameSession again = TestGame.Start(data1, server: url);
-            again.Do("pause", "resume");
             Assert.Contains(newer, again.Do("press MainMenu ButtonSettings"));
 
             // Offline, the sync stays quiet at the start; the accounts screen says there is no internet.
@@ -179,8 +178,10 @@ namespace Tests
         [Fact]
         public void APromotionAndItsBannerAreShownAndClickedOnce()
         {
+            // Another language's image lines ("no=", whose name holds "en") leave the English ones as they are.
             string url = Server(("macappstore_feed.txt", "feed\n[interstitial]\nspring\nhttp://games.example/spring\n" +
-                                 "https://cdn.example/spring.png\nTry our spring puzzles!\n[banner]\nsummer\nhttp://games.example/summer\nhttps://cdn.example/summer.png\n"),
+                                 "https://cdn.example/spring.png\nTry our spring puzzles!\nno=https://cdn.example/green.png\nProv varens oppgaver!\n" +
+                                 "[banner]\nsummer\nhttp://games.example/summer\nhttps://cdn.example/summer.png\nno=https://cdn.example/green.png\n"),
                                 ("spring.png", "not an image"), ("summer.png", "not an image"));
             // A returning player: the feed's promotions are looked at from its sixth check, after 12 puzzles.
             string data = TestGame.NewDataFolder();

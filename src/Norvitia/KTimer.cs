@@ -199,7 +199,8 @@ namespace Norvitia
 		
 		public string GetClockString(bool reverse = false, bool includeMilliseconds = false, bool includeHours = false, bool padMinutes = true, bool roundUp = false)
 		{
-			float e = elapsedTime;
+			// A round-up counts a part second as a whole one, carried on: 59.5 s shows "01:00".
+			float e = roundUp ? Mathf.Ceil(elapsedTime) : elapsedTime;
 			
 			int h = (int)(e / 3600f);
 			// Without hours, minutes are not wrapped: 3725 s gives "62:05"; with hours it gives
@@ -207,14 +208,6 @@ namespace Norvitia
 			int m = includeHours ? (int)(e / 60f) % 60 : (int)(e / 60f);
 			int s = (int)(e % 60f);
 			
-			if (roundUp)
-			{
-				// The round-up can give s = 60, for example 59.5 s shows "00:60".
-				if (s > 0 || e % 60f > 0)
-				{
-					s++;
-				}
-			}
 			string hString = string.Empty;
 			string mPadding = string.Empty;
 			if (padMinutes)

@@ -1,7 +1,7 @@
 // Stand-in for DOTween (DG.Tweening): tweens and sequences that run over game time. A hidden
 // "[DOTween]" object (DontDestroyOnLoad, made on first use) advances them by Time.deltaTime each
-// frame. Delay, duration, loops (Restart/Yoyo), easing, auto-kill, OnComplete, Complete and Kill
-// work; the end value is set exactly. Tweens whose target was destroyed are dropped.
+// frame. Delay, duration, loops (Restart/Yoyo), easing, auto-kill, OnComplete, Complete, Restart and
+// Kill work; the end value is set exactly. Tweens whose target was destroyed are dropped.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -65,6 +65,16 @@ namespace DG.Tweening
             tweens.RemoveAll(t => !t.active || t.isSequenced);
         }
 
+        /// <summary>Completes the running tweens of one target (their OnComplete runs).</summary>
+        internal static void Complete(UnityEngine.Object target)
+        {
+            foreach (var t in tweens.ToArray())
+            {
+                if (t is Tweener tweener && tweener.target == target)
+                    t.DoComplete();
+            }
+        }
+
         internal static void DriverDestroyed(Core.DOTweenComponent c)
         {
             if (driver == c)
@@ -94,6 +104,14 @@ namespace DG.Tweening
 
         /// <summary>Jumps to the end (all loops) without callbacks of its own.</summary>
         internal abstract void GotoEnd();
+
+        /// <summary>Back to the start, playing (Restart); a tweener keeps the start value it read.</summary>
+        internal virtual void Rewind()
+        {
+            elapsed = 0f;
+            completed = false;
+            playing = true;
+        }
 
         internal void Finish()
         {
@@ -134,7 +152,7 @@ namespace DG.Tweening
     public class Tweener : Tween
     {
         internal float duration;
-        readonly UnityEngine.Object target;
+        internal readonly UnityEngine.Object target;
         readonly Action startup;
         readonly Action<float> apply;
         bool started;
@@ -258,6 +276,14 @@ namespace DG.Tweening
         {
             for (; current < items.Count; current++)
                 items[current].DoComplete();
+        }
+
+        internal override void Rewind()
+        {
+            base.Rewind();
+            current = 0;
+            foreach (var t in items)
+                t.Rewind();
         }
 
         internal void KillItems()

@@ -1,6 +1,6 @@
 // Stand-in for DOTween's extension methods: the Transform shortcuts, the tk2d colour shortcuts
-// (DOTween Pro's tk2d module), tween control (Complete, Kill, Play) and settings (Append,
-// OnComplete, SetAutoKill, SetDelay, SetEase, SetLoops).
+// (DOTween Pro's tk2d module), tween control (DOComplete, Complete, Kill, Restart, Play) and
+// settings (Append, OnComplete, SetAutoKill, SetDelay, SetEase, SetLoops).
 using UnityEngine;
 
 namespace DG.Tweening
@@ -24,6 +24,11 @@ namespace DG.Tweening
         {
             return Tweener.Make(target, () => target.localScale, v => target.localScale = v, endValue, duration,
                 (a, b, p) => new Vector3(a.x + (b.x - a.x) * p, a.y + (b.y - a.y) * p, a.z + (b.z - a.z) * p));
+        }
+
+        public static void DOComplete(this Transform target)
+        {
+            DOTween.Complete(target);
         }
 
         static Vector3 Snap(Vector3 v, bool snapping)
@@ -68,6 +73,12 @@ namespace DG.Tweening
             if (t is Sequence s)
                 s.KillItems();
             t.active = false;
+        }
+
+        public static void Restart(this Tween t)
+        {
+            if (t != null && t.active)
+                t.Rewind();
         }
 
         public static T Play<T>(this T t) where T : Tween

@@ -76,8 +76,6 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	private string RequestURL = string.Empty;
 
-	private WWW www;
-
 	private string deviceID;
 
 	public bool hasAccount
@@ -725,7 +723,7 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 				form.AddField("DeviceID", kEncryption.Encrypt("0", 'U'));
 			}
 		}
-		www = new WWW(RequestURL, form);
+		WWW www = new WWW(RequestURL, form);
 		timeLastRequestSent = DateTime.Now;
 		lastRequestSent = reqType;
 		StartCoroutine(WaitForResponse(www));

@@ -451,17 +451,17 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	private void ButtonSubmitLogin()
 	{
-		string text = inputLoginEmail.Text;
-		if (text != null)
+		string loginEmail = inputLoginEmail.Text;
+		if (loginEmail != null)
 		{
-			text = text.Replace(" ", string.Empty);
+			loginEmail = loginEmail.Replace(" ", string.Empty);
 		}
 		string password = inputLoginPassword.Text;
 		if (password != null)
 		{
 			password = password.Replace(" ", string.Empty);
 		}
-		if (!kTools.IsValidEmailAddress(text))
+		if (!kTools.IsValidEmailAddress(loginEmail))
 		{
 			inputLoginEmail.transform.DOScale(Vector3.one * 1.12f, 0.3f).SetLoops(8, LoopType.Yoyo).SetEase(Ease.OutSine);
 		}
@@ -471,8 +471,8 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 		}
 		else
 		{
-			email = text.Trim().ToLower().Replace(" ", string.Empty);
-			ServerLoginWithPwd(text, password);
+			email = loginEmail.Trim().ToLower().Replace(" ", string.Empty);
+			ServerLoginWithPwd(loginEmail, password);
 			FadeInWaiting();
 		}
 	}
@@ -506,19 +506,19 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	private string GeneratePwd()
 	{
-		string text = string.Empty;
-		int num = RandomInt(0, 1);
+		string password = string.Empty;
+		int letterIndex = RandomInt(0, 1);
 		for (int i = 0; i < 4; i++)
 		{
-			text += ((num % 2 == 0) ? GenerateVowel() : GenerateConsonant());
-			num++;
+			password += ((letterIndex % 2 == 0) ? GenerateVowel() : GenerateConsonant());
+			letterIndex++;
 		}
-		if (!VerifyPwd(text))
+		if (!VerifyPwd(password))
 		{
 			return GeneratePwd();
 		}
-		text = ((RandomInt(0, 1) != 1) ? (RandomInt(10, 99).ToString() + text) : (text + RandomInt(10, 99).ToString()));
-		return text;
+		password = ((RandomInt(0, 1) != 1) ? (RandomInt(10, 99).ToString() + password) : (password + RandomInt(10, 99).ToString()));
+		return password;
 	}
 
 	private static int RandomInt(int min, int max)
@@ -541,7 +541,7 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 
 	private bool VerifyPwd(string pwd)
 	{
-		string[] array = new string[6]
+		string[] bannedWords = new string[6]
 		{
 			"anal",
 			"anus",
@@ -550,9 +550,9 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 			"homo",
 			"kike"
 		};
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < bannedWords.Length; i++)
 		{
-			if (pwd.Equals(array[i]))
+			if (pwd.Equals(bannedWords[i]))
 			{
 				return false;
 			}
@@ -795,15 +795,15 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 	{
 		try
 		{
-			ArrayList arrayList = new ArrayList();
+			ArrayList fields = new ArrayList();
 			jsontext = jsontext.Replace("[", string.Empty).Replace("]", string.Empty);
 			jsontext = jsontext.Replace("\"", string.Empty);
-			string[] array = jsontext.Split(',');
-			for (int i = 0; i < array.Length; i++)
+			string[] parts = jsontext.Split(',');
+			for (int i = 0; i < parts.Length; i++)
 			{
-				arrayList.Add(array[i]);
+				fields.Add(parts[i]);
 			}
-			return arrayList;
+			return fields;
 		}
 		catch
 		{
@@ -814,57 +814,57 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 	private void ReceivedResponseCorrect(string text)
 	{
 		CallbackOnServerError = null;
-		ArrayList arrayList = ParseJson(text);
-		if (arrayList != null && arrayList.Count > 0)
+		ArrayList fields = ParseJson(text);
+		if (fields != null && fields.Count > 0)
 		{
-			NorvitiaCommon.RequestType requestType = (NorvitiaCommon.RequestType)kTools.TryParseInt(arrayList[0].ToString(), 0);
-			int num = -1;
-			if (arrayList.Count >= 2)
+			NorvitiaCommon.RequestType requestType = (NorvitiaCommon.RequestType)kTools.TryParseInt(fields[0].ToString(), 0);
+			int returnCode = -1;
+			if (fields.Count >= 2)
 			{
-				num = kTools.TryParseInt(arrayList[1].ToString(), -100);
+				returnCode = kTools.TryParseInt(fields[1].ToString(), -100);
 			}
 			switch (requestType)
 			{
 			case NorvitiaCommon.RequestType.CheckDeviceId:
-				ProcessResponseCheckDeviceId(arrayList, num);
+				ProcessResponseCheckDeviceId(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.DeleteAccount:
-				ProcessResponseDeleteAccount(arrayList, num);
+				ProcessResponseDeleteAccount(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.GetSave:
-				ProcessResponseGetSave(arrayList, num);
+				ProcessResponseGetSave(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.GetSavenumber:
-				ProcessResponseSavenumber(arrayList, num);
+				ProcessResponseSavenumber(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.LoginWithPwd:
-				ProcessResponseLoginWithPwd(arrayList, num);
+				ProcessResponseLoginWithPwd(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.None:
 				NorvitiaExceptionHandler.Instance.CrashLog("ReceivedResponseCorrect() Received www.text not handled because Request Type is NONE: " + text);
 				Debug.Log("Received www.text not handled because Request Type is NONE: " + text);
 				break;
 			case NorvitiaCommon.RequestType.RegisterNewUser:
-				ProcessResponseRegisterNewUser(arrayList, num);
+				ProcessResponseRegisterNewUser(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.RemoveDevice:
-				ProcessResponseRemoveDevice(arrayList, num);
+				ProcessResponseRemoveDevice(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.ResetProgress:
-				ProcessResponseResetProgress(arrayList, num);
+				ProcessResponseResetProgress(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.RetrievePwd:
-				ProcessResponseRetrieve(arrayList, num);
+				ProcessResponseRetrieve(fields, returnCode);
 				break;
 			case NorvitiaCommon.RequestType.SetSave:
-				ProcessResponseSetSave(arrayList, num);
+				ProcessResponseSetSave(fields, returnCode);
 				break;
 			default:
 				NorvitiaExceptionHandler.Instance.CrashLog("ReceivedResponseCorrect() Received www.text not handled: " + text);
 				Debug.Log("Received www.text not handled: " + text);
 				break;
 			}
-			Debug.Log("Received: " + requestType + ", " + num);
+			Debug.Log("Received: " + requestType + ", " + returnCode);
 		}
 		else
 		{
@@ -968,12 +968,12 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 			did2 = kTools.TryParseInt(list[3].ToString(), -1);
 			if (list[4] != null)
 			{
-				string text = list[4].ToString();
-				if (text.Length > 1)
+				string encryptedEmail = list[4].ToString();
+				if (encryptedEmail.Length > 1)
 				{
 					try
 					{
-						email = kEncryption.Decrypt(text, 'x');
+						email = kEncryption.Decrypt(encryptedEmail, 'x');
 					}
 					catch
 					{
@@ -1095,15 +1095,15 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 		if (returnCode == 1 && list[2] != null)
 		{
 			timeLastSentGetSaveCall = DateTime.Now;
-			string text = list[2].ToString();
-			int num = kTools.TryParseInt(list[3].ToString(), -1);
-			if (text != null && text.Length > 10)
+			string saveData = list[2].ToString();
+			int serverSavenumber = kTools.TryParseInt(list[3].ToString(), -1);
+			if (saveData != null && saveData.Length > 10)
 			{
-				PlayerPrefs.SetString("k.save", text);
-				if (num > 0)
+				PlayerPrefs.SetString("k.save", saveData);
+				if (serverSavenumber > 0)
 				{
-					NorvitiaSave.SetInt("krxacc.savenumber", num);
-					savenumber = num;
+					NorvitiaSave.SetInt("krxacc.savenumber", serverSavenumber);
+					savenumber = serverSavenumber;
 				}
 				Globals.saveManager.Load(NorvitiaSave.SaveType.NorvitiaAccounts);
 				if (CallbackGameplayHasBeenFetched != null)
@@ -1157,12 +1157,12 @@ public class NorvitiaAccountsBehavior : NorvitiaMonoBehaviour
 		{
 			return;
 		}
-		int num = kTools.TryParseInt(list[2].ToString(), -1);
+		int serverSavenumber = kTools.TryParseInt(list[2].ToString(), -1);
 		timeLastSentSetSaveCall = DateTime.Now;
-		if (num >= 0)
+		if (serverSavenumber >= 0)
 		{
-			savenumber = num;
-			NorvitiaSave.SetInt("krxacc.savenumber", num);
+			savenumber = serverSavenumber;
+			NorvitiaSave.SetInt("krxacc.savenumber", serverSavenumber);
 			Globals.saveManager.Save(false);
 		}
 		else

@@ -261,7 +261,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
     float PuzzlePixelWidth = 640;
     float PuzzlePixelHeight = 640;
     float CellPixelSize = 640f / 9f;
-    float CellPixelSize2 = 640f / 18f;
+    float HalfCellPixelSize = 640f / 18f;
 
     void Awake()
     {
@@ -936,7 +936,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                         currentWordoku.letters = new char[lettersLength];
                         currentWordoku.numbers = new int[lettersLength];
 
-                        int j2 = 0;
+                        int letterCount = 0;
                         // add the first 9 letters, skip double letters
                         for (int k = 0; k < letters.Length; k++)
                         {
@@ -952,8 +952,8 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
                             if (!isDouble)
                             {
-                                currentWordoku.letters[j2] = letters[k];
-                                j2++;
+                                currentWordoku.letters[letterCount] = letters[k];
+                                letterCount++;
                             }
                         }
 
@@ -962,14 +962,14 @@ public class GameBehavior : NorvitiaMonoBehaviour
                         System.Random rand = new System.Random(currentPuzzle.correct[0,0]);
                         // Fill in the rest of the letters randomly, using the start number of the puzzle as seed
                         // This fills out all the rest unused cells in Wordoku.letters array (empty cells = '.')
-                        if (j2 < lettersLength)
+                        if (letterCount < lettersLength)
                         {
                             // Letters a-z not already in the word fill the slots the word's
                             // distinct letters left empty. For example, a word with 7 distinct
                             // letters gets 2 random ones.
                             bool isAdded = false;
                             char theChar = ' ';
-                            for (int i2 = j2; i2 < lettersLength; i2++)
+                            for (int i2 = letterCount; i2 < lettersLength; i2++)
                             {
                                 do
                                 {
@@ -979,7 +979,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                     theChar = (char)(rand.Next(97, 123)); // random number between 97 and 122 (characters a-z)
 
                                     // check if char already exists
-                                    for (int k = 0; k < j2; k++)
+                                    for (int k = 0; k < letterCount; k++)
                                     {
                                         if (theChar == currentWordoku.letters[k])
                                         {
@@ -989,8 +989,8 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                     }
                                 }
                                 while (isAdded);
-                                currentWordoku.letters[j2] = theChar;
-                                j2++;
+                                currentWordoku.letters[letterCount] = theChar;
+                                letterCount++;
                             }
                         }
                         // At this point we should have a char array of length 9 that contains 1 instance of each of all the 9 letters
@@ -1002,8 +1002,8 @@ public class GameBehavior : NorvitiaMonoBehaviour
                             tempLetters[k] = currentWordoku.letters[k];
                         }
 
-                        // reset j2 and the Wordoku.letters char array
-                        j2 = 0;
+                        // reset letterCount and the Wordoku.letters char array
+                        letterCount = 0;
                         for (int k = 0; k < lettersLength; k++)
                         {
                             currentWordoku.letters[k] = '.';
@@ -1022,7 +1022,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                 {
                                     currentWordoku.letters[currentPuzzle.correct[k, k] - 1] = tempLetters[l];
                                     tempLetters[l] = '.';
-                                    j2++;
+                                    letterCount++;
                                 }
                             }
                         }
@@ -1174,13 +1174,13 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                     cagePiece.color = GetKillerColor(newCageId);
 
                                     // create sum
-                                    int doubleDigit = puzzleSetup.width * tempY + tempX + 1;
-                                    doubleDigit--;
-                                    doubleDigit *= 2;
+                                    int sumIndex = puzzleSetup.width * tempY + tempX + 1;
+                                    sumIndex--;
+                                    sumIndex *= 2;
 
                                     // The two digits are glued into one string before parsing, so
                                     // "0" followed by "7" gives a sum of 7.
-                                    string tempF = "" + sums[doubleDigit] + sums[doubleDigit + 1];
+                                    string tempF = "" + sums[sumIndex] + sums[sumIndex + 1];
                                     cagePiece.sum = Norvitia.kTools.TryParseInt(tempF);
 
                                     // Spawn sum object
@@ -1195,7 +1195,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                     // The sum label goes to the cage's first cell. x = 0 gives
                                     // floor(-319 + 0 + 35.56) - 33 = -317. The board is 640 units
                                     // wide, with its centre at 0 and y pointing up.
-                                    killersumbeh.trans.localPosition = new Vector3(Mathf.Floor(-319f + tempX * CellPixelSize + CellPixelSize2) - 33f, Mathf.Floor(319f - tempY * CellPixelSize - CellPixelSize2) + 27f, 0f);
+                                    killersumbeh.trans.localPosition = new Vector3(Mathf.Floor(-319f + tempX * CellPixelSize + HalfCellPixelSize) - 33f, Mathf.Floor(319f - tempY * CellPixelSize - HalfCellPixelSize) + 27f, 0f);
                                     killersumbeh.trans.SetZ(-1f);
                                     killersumbeh.cellx = tempX;
                                     killersumbeh.celly = tempY;
@@ -1671,8 +1671,8 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                     // In cell-selection input, the number goes straight into the
                                     // selected cell. It is shown as selected only for the redraw
                                     // that follows.
-                                    bool registerWon = InsertNumber((int)currentSelectedCell.x, (int)currentSelectedCell.y, number);
-                                    if (registerWon)
+                                    bool completedSet = InsertNumber((int)currentSelectedCell.x, (int)currentSelectedCell.y, number);
+                                    if (completedSet)
                                     {
                                         currentSelectedNumber = -1;
                                     }
@@ -1840,10 +1840,10 @@ public class GameBehavior : NorvitiaMonoBehaviour
                         for (int i = 0; i < currentKiller.cages[cageId].combinations.Count; i++)
                         {
                             theText = string.Empty;
-                            bool commit = true;
+                            bool isPossible = true;
                             for (int j = 0; j < currentKiller.cages[cageId].combinations[i].Length; j++)
                             {
-                                if (commit)
+                                if (isPossible)
                                 {
                                     // Check if the number has been entered already
                                     int comboNumber = currentKiller.cages[cageId].combinations[i][j];
@@ -1853,23 +1853,23 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                     if (comboNumber != 0 && !currentKiller.cages[cageId].CheckContainsNumber(comboNumber))
                                     {
                                         // See if any cell can contain this number
-                                        bool foundyyy = false;
+                                        bool canBePlaced = false;
                                         for (int n = 0; n < currentKiller.cages[cageId].cells.Count; n++)
                                         {
                                             if (CanNumberBePlaced(currentKiller.cages[cageId].cells[n].x, currentKiller.cages[cageId].cells[n].y, comboNumber))
                                             {
-                                                foundyyy = true;
+                                                canBePlaced = true;
                                                 break;
                                             }
                                         }
-                                        if (!foundyyy)
+                                        if (!canBePlaced)
                                         {
-                                            commit = false;
+                                            isPossible = false;
                                         }
                                     }
 
                                     // See if cell is already filled in, and that the inserted number is one of the combination numbers
-                                    if (commit)
+                                    if (isPossible)
                                     {
                                         for (int n = 0; n < currentKiller.cages[cageId].cells.Count; n++)
                                         {
@@ -1892,7 +1892,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
                                             if (!found)
                                             {
-                                                commit = false;
+                                                isPossible = false;
                                                 break;
                                             }
                                         }
@@ -1907,7 +1907,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                                 }
                             }
 
-                            if (commit)
+                            if (isPossible)
                             {
                                 currentCombinationWindow.textCombinations.text += theText + "\n";
                             }
@@ -2162,7 +2162,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
         // 71 is about 640 / 9 and 107 about 640 / 6. The frame is 10 units wider than the cell so
         // it can sit around it.
         int cellSize = 71;
-        int cpw = 640;
+        int boardWidth = 640;
         if (puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Sudoku6x6)
         {
             cellSize = 107;
@@ -2172,16 +2172,16 @@ public class GameBehavior : NorvitiaMonoBehaviour
         spriteCellSelectionVer1.dimensions = new Vector2(7, cellSize + 10);
         spriteCellSelectionVer2.dimensions = new Vector2(7, cellSize + 10);
 
-        int tempx = x * cellSize;
-        tempx -= cpw / 2;
+        int cellLeft = x * cellSize;
+        cellLeft -= boardWidth / 2;
         // Rows count down from the top. Row 0 on 9x9 gives 9 * 71 - 320 = 319, the top edge.
-        int tempy = (puzzleSetup.height - y) * cellSize;
-        tempy -= cpw / 2;
+        int cellTop = (puzzleSetup.height - y) * cellSize;
+        cellTop -= boardWidth / 2;
 
-        transCellSelectionHor1.localPosition = new Vector3(tempx + cellSize / 2, tempy + 2, transCellSelectionHor1.localPosition.z);
-        transCellSelectionHor2.localPosition = new Vector3(tempx + cellSize / 2 + 1, tempy - cellSize - 2, transCellSelectionHor2.localPosition.z);
-        transCellSelectionVer1.localPosition = new Vector3(tempx - 2, tempy - cellSize / 2 - 1, transCellSelectionVer1.localPosition.z);
-        transCellSelectionVer2.localPosition = new Vector3(tempx + cellSize + 2, tempy - cellSize / 2, transCellSelectionVer2.localPosition.z);
+        transCellSelectionHor1.localPosition = new Vector3(cellLeft + cellSize / 2, cellTop + 2, transCellSelectionHor1.localPosition.z);
+        transCellSelectionHor2.localPosition = new Vector3(cellLeft + cellSize / 2 + 1, cellTop - cellSize - 2, transCellSelectionHor2.localPosition.z);
+        transCellSelectionVer1.localPosition = new Vector3(cellLeft - 2, cellTop - cellSize / 2 - 1, transCellSelectionVer1.localPosition.z);
+        transCellSelectionVer2.localPosition = new Vector3(cellLeft + cellSize + 2, cellTop - cellSize / 2, transCellSelectionVer2.localPosition.z);
 
         // The cell's number is set as selected only for this redraw, so matching numbers light up,
         // and then it is cleared again.
@@ -2282,7 +2282,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             }
         }
 
-        bool hasWon = false;
+        bool completedSet = false;
 
         // Notes mode toggles one note and leaves the number alone. 0 falls through and clears the
         // cell.
@@ -2318,7 +2318,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                 CellNumberSetNumber(x, y, number);
                 if (Globals.savegame.highlightCompleteSet)
                 {
-                    hasWon = CheckRegionComplete(x, y);
+                    completedSet = CheckRegionComplete(x, y);
                 }
             }
             else
@@ -2375,7 +2375,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             forceSaveCounter = 0;
         }
 
-        return hasWon;
+        return completedSet;
     }
 
     bool UpdateManualNotes(int thex, int they, int number)
@@ -2506,7 +2506,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
     {
         bool[] found = new bool[currentPuzzle.numberCount];
         bool iscomplete = true;
-        bool hasWon = false;
+        bool completedSet = false;
         // Check row (only if the inserted number not was 0 of course!)
         for (int i = 0; i < puzzleSetup.width; i++)
         {
@@ -2541,7 +2541,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
         // Only this feeds the value InsertNumber returns.
         if (iscomplete)
         {
-            hasWon = true;
+            completedSet = true;
             if (puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Sudoku6x6)
             {
                 helperBoardStretch6.StartRowCompleteFlash(y, Globals.gameBehavior.currentPuzzle.width);
@@ -2587,7 +2587,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
         if (iscomplete)
         {
-            hasWon = true;
+            completedSet = true;
             if (puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Sudoku6x6)
             {
                 helperBoardStretch6.StartColumnCompleteFlash(x, Globals.gameBehavior.currentPuzzle.height);
@@ -2638,7 +2638,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
         if (iscomplete)
         {
-            hasWon = true;
+            completedSet = true;
             if (puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Sudoku6x6)
             {
                 helperBoardStretch6.StartRegionCompleteFlash(cornerX, cornerY, Globals.gameBehavior.currentPuzzle.regionWidth, Globals.gameBehavior.currentPuzzle.regionHeight);
@@ -2649,7 +2649,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             }
         }
 
-        return hasWon;
+        return completedSet;
     }
 
     // Undos
@@ -3020,25 +3020,25 @@ public class GameBehavior : NorvitiaMonoBehaviour
         }
 
         // Rows
-        int t_insertaddi = -1;
-        int t_insertaddj = -1;
-        bool rowIsCorrectIllegal = true;
+        int seenX = -1;
+        int seenY = -1;
+        bool noRepeats = true;
         for (int j = 0; j < currentPuzzle.width; j++)
         {
             for (int m = 1; m < currentPuzzle.numberCount + 1; m++)
             {
-                t_insertaddi = -1;
-                t_insertaddj = -1;
+                seenX = -1;
+                seenY = -1;
                 for (int i = 0; i < currentPuzzle.height; i++)
                 {
                     if (currentPuzzle.current[j, i] == m)
                     {
-                        if (t_insertaddi > -1 && t_insertaddj > -1)
+                        if (seenX > -1 && seenY > -1)
                         {
-                            rowIsCorrectIllegal = false;
+                            noRepeats = false;
                         }
-                        t_insertaddi = j;
-                        t_insertaddj = i;
+                        seenX = j;
+                        seenY = i;
                     }
                 }
             }
@@ -3049,25 +3049,25 @@ public class GameBehavior : NorvitiaMonoBehaviour
         {
             for (int m = 1; m < currentPuzzle.numberCount + 1; m++)
             {
-                t_insertaddi = -1;
-                t_insertaddj = -1;
+                seenX = -1;
+                seenY = -1;
                 for (int i = 0; i < currentPuzzle.width; i++)
                 {
                     if (currentPuzzle.current[i, j] == m)
                     {
-                        if (t_insertaddi > -1 && t_insertaddj > -1)
+                        if (seenX > -1 && seenY > -1)
                         {
-                            rowIsCorrectIllegal = false;
+                            noRepeats = false;
                         }
-                        t_insertaddi = i;
-                        t_insertaddj = j;
+                        seenX = i;
+                        seenY = j;
                     }
                 }
             }
         }
 
         // Regions
-        int rrx = 0, rxxs = 0, n = 0;
+        int x = 0, y = 0, n = 0;
         for (int j = 0; j < currentPuzzle.numberCount; j++)
         {
             int cornerX = 0, cornerY = 0;
@@ -3076,27 +3076,27 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
             for (n = 1; n < currentPuzzle.numberCount + 1; n++)
             {
-                t_insertaddi = -1;
-                t_insertaddj = -1;
-                for (rrx = cornerX; rrx < cornerX + currentPuzzle.regionWidth; rrx++)
+                seenX = -1;
+                seenY = -1;
+                for (x = cornerX; x < cornerX + currentPuzzle.regionWidth; x++)
                 {
-                    for (rxxs = cornerY; rxxs < cornerY + currentPuzzle.regionHeight; rxxs++)
+                    for (y = cornerY; y < cornerY + currentPuzzle.regionHeight; y++)
                     {
-                        if (currentPuzzle.current[rrx, rxxs] == n)
+                        if (currentPuzzle.current[x, y] == n)
                         {
-                            if (t_insertaddi > -1 && t_insertaddj > -1)
+                            if (seenX > -1 && seenY > -1)
                             {
-                                rowIsCorrectIllegal = false;
+                                noRepeats = false;
                             }
-                            t_insertaddi = rrx;
-                            t_insertaddj = rxxs;
+                            seenX = x;
+                            seenY = y;
                         }
                     }
                 }
             }
         }
 
-        if (!rowIsCorrectIllegal)
+        if (!noRepeats)
         {
             allSumsCool = false;
             return false;
@@ -3217,33 +3217,33 @@ public class GameBehavior : NorvitiaMonoBehaviour
         // highlight invalid numbers
         if (Globals.savegame.highlightDoubleNumbers)
         {
-            int inserti2 = -1;
-            int inserti = -1;
+            int seenX = -1;
+            int seenY = -1;
 
             // Iterate within the number
             for (int i = 0; i < currentPuzzle.width; i++)
             {
                 for (int n = 1; n < currentPuzzle.numberCount + 1; n++)
                 {
-                    inserti2 = -1;
-                    inserti = -1;
+                    seenX = -1;
+                    seenY = -1;
                     // Iterate the vertical column for recurring numbers
                     for (int j = 0; j < currentPuzzle.height; j++)
                     {
                         if (currentPuzzle.current[i, j] == n)
                         {
-                            if (inserti2 > -1 && inserti > -1)
+                            if (seenX > -1 && seenY > -1)
                             {
                                 // The first cell of a duplicate pair is recoloured only once. The
                                 // later cell is always recoloured.
-                                if (!CellNumberCheckColor(inserti2, inserti, ColorIllogicalNumbers))
+                                if (!CellNumberCheckColor(seenX, seenY, ColorIllogicalNumbers))
                                 {
-                                    CellNumberColor(inserti2, inserti, ColorIllogicalNumbers);
+                                    CellNumberColor(seenX, seenY, ColorIllogicalNumbers);
                                 }
                                 CellNumberColor(i, j, ColorIllogicalNumbers);
                             }
-                            inserti2 = i;
-                            inserti = j;
+                            seenX = i;
+                            seenY = j;
                         }
                     }
                 }
@@ -3254,29 +3254,29 @@ public class GameBehavior : NorvitiaMonoBehaviour
             {
                 for (int n = 1; n < currentPuzzle.numberCount + 1; n++)
                 {
-                    inserti2 = -1;
-                    inserti = -1;
+                    seenX = -1;
+                    seenY = -1;
                     for (int i = 0; i < currentPuzzle.width; i++)
                     {
                         if (currentPuzzle.current[i, j] == n)
                         {
-                            if (inserti2 > -1 && inserti > -1)
+                            if (seenX > -1 && seenY > -1)
                             {
-                                if (!CellNumberCheckColor(inserti2, inserti, ColorIllogicalNumbers))
+                                if (!CellNumberCheckColor(seenX, seenY, ColorIllogicalNumbers))
                                 {
-                                    CellNumberColor(inserti2, inserti, ColorIllogicalNumbers);
+                                    CellNumberColor(seenX, seenY, ColorIllogicalNumbers);
                                 }
                                 CellNumberColor(i, j, ColorIllogicalNumbers);
                             }
-                            inserti2 = i;
-                            inserti = j;
+                            seenX = i;
+                            seenY = j;
                         }
                     }
                 }
             }
 
             // Iterate in regions
-            int rrx = 0, rxxs = 0;
+            int x = 0, y = 0;
             // There are as many regions as digits: 9 on 9x9, 6 on 6x6.
             for (int j = 0; j < currentPuzzle.numberCount; j++)
             {
@@ -3286,24 +3286,24 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
                 for (int n = 1; n < currentPuzzle.numberCount + 1; n++)
                 {
-                    inserti2 = -1;
-                    inserti = -1;
-                    for (rrx = cornerX; rrx < cornerX + currentPuzzle.regionWidth; rrx++)
+                    seenX = -1;
+                    seenY = -1;
+                    for (x = cornerX; x < cornerX + currentPuzzle.regionWidth; x++)
                     {
-                        for (rxxs = cornerY; rxxs < cornerY + currentPuzzle.regionHeight; rxxs++)
+                        for (y = cornerY; y < cornerY + currentPuzzle.regionHeight; y++)
                         {
-                            if (currentPuzzle.current[rrx, rxxs] == n)
+                            if (currentPuzzle.current[x, y] == n)
                             {
-                                if (inserti2 > -1 && inserti > -1)
+                                if (seenX > -1 && seenY > -1)
                                 {
-                                    if (!CellNumberCheckColor(inserti2, inserti, ColorIllogicalNumbers))
+                                    if (!CellNumberCheckColor(seenX, seenY, ColorIllogicalNumbers))
                                     {
-                                        CellNumberColor(inserti2, inserti, ColorIllogicalNumbers);
+                                        CellNumberColor(seenX, seenY, ColorIllogicalNumbers);
                                     }
-                                    CellNumberColor(rrx, rxxs, ColorIllogicalNumbers);
+                                    CellNumberColor(x, y, ColorIllogicalNumbers);
                                 }
-                                inserti2 = rrx;
-                                inserti = rxxs;
+                                seenX = x;
+                                seenY = y;
                             }
                         }
                     }

@@ -285,46 +285,46 @@ public class AdminBehavior : NorvitiaMonoBehaviour
     /// </summary>
     public void SpawnPlatformBehavior()
     {
-        GameObject prefab = null;
+        GameObject platformObject = null;
 
         switch (NorvitiaPlatform.platformType)
         {
             case NorvitiaPlatform.PlatformType.iOS:
                 {
-                    prefab = Instantiate(prefabPlatformIOS).gameObject;
+                    platformObject = Instantiate(prefabPlatformIOS).gameObject;
                     break;
                 }
             case NorvitiaPlatform.PlatformType.GooglePlay:
                 {
-                    prefab = Instantiate(prefabPlatformGooglePlay).gameObject;
+                    platformObject = Instantiate(prefabPlatformGooglePlay).gameObject;
                     break;
                 }
             case NorvitiaPlatform.PlatformType.PC:
                 {
-                    prefab = Instantiate(prefabPlatformDesktop).gameObject;
+                    platformObject = Instantiate(prefabPlatformDesktop).gameObject;
                     break;
                 }
             case NorvitiaPlatform.PlatformType.Amazon:
             case NorvitiaPlatform.PlatformType.AmazonUnderground:
                 {
-                    prefab = Instantiate(prefabPlatformAmazon).gameObject;
+                    platformObject = Instantiate(prefabPlatformAmazon).gameObject;
                     break;
                 }
             case NorvitiaPlatform.PlatformType.MacAppStore:
                 {
-                    prefab = Instantiate(prefabPlatformMac).gameObject;
+                    platformObject = Instantiate(prefabPlatformMac).gameObject;
                     break;
                 }
             case NorvitiaPlatform.PlatformType.WindowsUniversal:
                 {
-                    prefab = Instantiate(prefabPlatformWindowsUniversal).gameObject;
+                    platformObject = Instantiate(prefabPlatformWindowsUniversal).gameObject;
                     break;
                 }
         }
 
-        if (prefab != null)
+        if (platformObject != null)
         {
-            DontDestroyOnLoad(prefab);
+            DontDestroyOnLoad(platformObject);
         }
     }
 

@@ -99,13 +99,13 @@ public class BitStore
     {
         if (Norvitia.kTools.IsValidString(saveline, 2))
         {
-            string[] temp = saveline.Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
+            string[] entries = saveline.Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
             if (this.bits == null)
                 this.bits = new List<int>();
-            for (int i = 0; i < temp.Length; i++)
+            for (int i = 0; i < entries.Length; i++)
             {
                 // An entry that does not parse becomes -1, which has all 32 bits set.
-                int val = Norvitia.kTools.TryParseInt(temp[i], -1);
+                int val = Norvitia.kTools.TryParseInt(entries[i], -1);
                 // Entries overwrite elements in order. Elements past the loaded count keep their
                 // current values.
                 if (this.bits.Count < i + 1)

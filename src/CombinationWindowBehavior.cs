@@ -28,16 +28,16 @@ public class CombinationWindowBehavior : NorvitiaMonoBehaviour {
 	/// </summary>
 	public void UpdateSize()
 	{
-		float x, y;
+		float width, height;
 		
-		x = textCombinations.GetEstimatedMeshBoundsForString(textCombinations.text).size.x;
-		y = textCombinations.GetEstimatedMeshBoundsForString(textCombinations.text).size.y;
+		width = textCombinations.GetEstimatedMeshBoundsForString(textCombinations.text).size.x;
+		height = textCombinations.GetEstimatedMeshBoundsForString(textCombinations.text).size.y;
 		
 		// Expand for padding
-		x += 70;
-		y += 30;
+		width += 70;
+		height += 30;
 		
-		spriteBackground.dimensions = new Vector2(x,y);
+		spriteBackground.dimensions = new Vector2(width,height);
 		
 		// Make sure window is not outside visible screen
 		

@@ -140,9 +140,9 @@ public static class Globals
     /// Returns the text after the last slash or backslash, for example "a/b\\c.png" gives "c.png";
     /// a string made only of separators gives an empty string.
     /// </summary>
-    public static string ExtractWwwFilename(string www)
+    public static string ExtractWwwFilename(string url)
     {
-        string[] parts = www.Split(new string[] { "\\", "/" }, StringSplitOptions.RemoveEmptyEntries);
+        string[] parts = url.Split(new string[] { "\\", "/" }, StringSplitOptions.RemoveEmptyEntries);
 
         return parts == null || (parts != null && parts.Length == 0) ? string.Empty : parts[parts.GetUpperBound(0)];
     }

@@ -429,11 +429,11 @@ public class HelperBoardStretch : MonoBehaviour
     /// </summary>
     private int GetCellColorClass(int x, int y)
     {
-        int r = Globals.gameBehavior.GetRegion(x, y);
+        int region = Globals.gameBehavior.GetRegion(x, y);
 
         if (Globals.gameBehavior.puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Sudoku6x6)
         {
-            if (r == 1 || r == 4 || r == 5)
+            if (region == 1 || region == 4 || region == 5)
             {
                 return 0;
             }
@@ -444,7 +444,7 @@ public class HelperBoardStretch : MonoBehaviour
         }
         else 
         {
-            if (r % 2 == 0)
+            if (region % 2 == 0)
             {
                 return 0;
             }
@@ -646,8 +646,8 @@ public class HelperBoardStretch : MonoBehaviour
                     if (thisCage.sum > 9)
                     {
 
-                        KillerSumBehavior sum = thisCage.sumObject;
-                        if (sum.cellx == x && sum.celly == y)
+                        KillerSumBehavior sumObject = thisCage.sumObject;
+                        if (sumObject.cellx == x && sumObject.celly == y)
                         {                            
                             transNumbersIndividual[x, y].SetX(transNumbersIndividual[x, y].localPosition.x + 4f);
                         }
@@ -829,20 +829,20 @@ public class HelperBoardStretch : MonoBehaviour
 
         for (int y = 0; y < height; y++)
         {
-            Color c;
+            Color origColor;
 
             if (Globals.gameBehavior.puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Killer)
             {
-                c = Globals.gameBehavior.currentKiller.cages[Globals.gameBehavior.currentKiller.GetCageId(x, y)].color;
+                origColor = Globals.gameBehavior.currentKiller.cages[Globals.gameBehavior.currentKiller.GetCageId(x, y)].color;
             }
             else if (Globals.gameBehavior.CellNumberGetNumberInt(x, y) > 0 &&
                 Globals.gameBehavior.currentSelectedNumber == Globals.gameBehavior.CellNumberGetNumberInt(x, y))
             {
-                c = Globals.gameBehavior.ColorCellExistingNumber;
+                origColor = Globals.gameBehavior.ColorCellExistingNumber;
             }
             else
             {
-                c = GetCurrentColor(GetCellColorClass(x, y));
+                origColor = GetCurrentColor(GetCellColorClass(x, y));
             }
 
             int tempx = x;
@@ -853,7 +853,7 @@ public class HelperBoardStretch : MonoBehaviour
             // The column flash fades in over 0.595 s instead of 0.7 s, so it ends slightly earlier
             // than row and region flashes that start at the same time.
             tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(Globals.gameBehavior.ColorHighlightComplete, 0.595f));
-            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(c, 0.7f));
+            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, 0.7f));
             tweenTileFlashChains[x, y].Play();           
 
         }
@@ -874,20 +874,20 @@ public class HelperBoardStretch : MonoBehaviour
         {
             for (int y = starty; y < starty + height; y++)
             {
-                Color c;
+                Color origColor;
 
                 if (Globals.gameBehavior.puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Killer)
                 {
-                    c = Globals.gameBehavior.currentKiller.cages[Globals.gameBehavior.currentKiller.GetCageId(x, y)].color;
+                    origColor = Globals.gameBehavior.currentKiller.cages[Globals.gameBehavior.currentKiller.GetCageId(x, y)].color;
                 }
                 else if (Globals.gameBehavior.CellNumberGetNumberInt(x, y) > 0 && 
                     Globals.gameBehavior.currentSelectedNumber == Globals.gameBehavior.CellNumberGetNumberInt(x, y))
                 {
-                    c = Globals.gameBehavior.ColorCellExistingNumber;
+                    origColor = Globals.gameBehavior.ColorCellExistingNumber;
                 }                
                 else
                 {
-                    c = GetCurrentColor(GetCellColorClass(x, y));
+                    origColor = GetCurrentColor(GetCellColorClass(x, y));
                 }
 
                 int tempx = x;
@@ -896,7 +896,7 @@ public class HelperBoardStretch : MonoBehaviour
                 tweenTileFlashChains[x, y].OnComplete(delegate { OnFlashComplete(tempx, tempy); });
                 tweenTileFlashChains[x, y].SetAutoKill(true);
                 tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(Globals.gameBehavior.ColorHighlightComplete, 0.7f));
-                tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(c, 0.7f));
+                tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, 0.7f));
                 tweenTileFlashChains[x, y].Play();               
 
             }

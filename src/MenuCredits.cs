@@ -217,17 +217,17 @@ public class MenuCredits : MenuBaseBehavior
 
 	private IEnumerator ThreadDownloadSave(String code)
 	{
-		WWWForm form2 = new WWWForm();
-		form2.AddField("Key", "YOUR_SAVE_API_KEY");
-		form2.AddField("Code", code.ToLower().Replace("load", string.Empty).Replace("save", string.Empty));
-		form2.AddField("Game", "Sudoku Epic");
-		WWW www2 = new WWW(Globals.GetHttpsUrl("https://www.norvitia.example/downloadsave.php"), form2);
-		yield return www2;
-		if(www2 != null && !String.IsNullOrEmpty(www2.text) && String.IsNullOrEmpty(www2.error))
+		WWWForm form = new WWWForm();
+		form.AddField("Key", "YOUR_SAVE_API_KEY");
+		form.AddField("Code", code.ToLower().Replace("load", string.Empty).Replace("save", string.Empty));
+		form.AddField("Game", "Sudoku Epic");
+		WWW www = new WWW(Globals.GetHttpsUrl("https://www.norvitia.example/downloadsave.php"), form);
+		yield return www;
+		if(www != null && !String.IsNullOrEmpty(www.text) && String.IsNullOrEmpty(www.error))
 		{
-			if(www2.text.ToLower() != "error" && www2.text.Length >= 100)
+			if(www.text.ToLower() != "error" && www.text.Length >= 100)
 			{
-				PlayerPrefs.SetString("save", www2.text.Trim());
+				PlayerPrefs.SetString("save", www.text.Trim());
 				PlayerPrefs.Save();
 				Globals.savegame = null;
 				Application.Quit();
@@ -245,21 +245,21 @@ public class MenuCredits : MenuBaseBehavior
 
 	private IEnumerator ThreadUploadSave(String code)
 	{
-		WWWForm form2 = new WWWForm();
-		form2.AddField("Save", Globals.saveManager.GetSaveAsString());
-		form2.AddField("Key", "YOUR_SAVE_API_KEY");
-		form2.AddField("Code", code.ToLower().Replace("load", string.Empty).Replace("save", string.Empty));
-		form2.AddField("Game", "Sudoku Epic");
-		form2.AddField("Info", "Device: " + SystemInfo.deviceModel + ", " + SystemInfo.operatingSystem + ". Version: 2.3.6" + " - " + 44);
-		WWW www2 = new WWW(Globals.GetHttpsUrl("https://www.norvitia.example/uploadsave.php"), form2);
-		yield return www2;
-		if(www2 != null)
+		WWWForm form = new WWWForm();
+		form.AddField("Save", Globals.saveManager.GetSaveAsString());
+		form.AddField("Key", "YOUR_SAVE_API_KEY");
+		form.AddField("Code", code.ToLower().Replace("load", string.Empty).Replace("save", string.Empty));
+		form.AddField("Game", "Sudoku Epic");
+		form.AddField("Info", "Device: " + SystemInfo.deviceModel + ", " + SystemInfo.operatingSystem + ". Version: 2.3.6" + " - " + 44);
+		WWW www = new WWW(Globals.GetHttpsUrl("https://www.norvitia.example/uploadsave.php"), form);
+		yield return www;
+		if(www != null)
 		{
-			Globals.Log(www2.text);
-			if(www2.text.ToLower() == "success")
+			Globals.Log(www.text);
+			if(www.text.ToLower() == "success")
 				Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, "Success!", Globals.textManager.GetText("OK", string.Empty), string.Empty, null, null, false);
 			else
-				Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, "'" + www2.text + "'", Globals.textManager.GetText("OK", string.Empty), string.Empty, null, null, false);
+				Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, "'" + www.text + "'", Globals.textManager.GetText("OK", string.Empty), string.Empty, null, null, false);
 		}
 	}
 
@@ -287,18 +287,18 @@ public class MenuCredits : MenuBaseBehavior
 
 	private IEnumerator ThreadMergeSave(String code)
 	{
-		WWWForm form2 = new WWWForm();
-		form2.AddField("Key", "YOUR_SAVE_API_KEY");
-		form2.AddField("Code", code.ToLower().Replace("load", string.Empty).Replace("save", string.Empty).Replace("merge", string.Empty));
-		form2.AddField("Game", "Sudoku Epic");
-		WWW www2 = new WWW(Globals.GetHttpsUrl("https://www.norvitia.example/downloadsave.php"), form2);
-		yield return www2;
-		if(www2 != null && !String.IsNullOrEmpty(www2.text) && String.IsNullOrEmpty(www2.error))
+		WWWForm form = new WWWForm();
+		form.AddField("Key", "YOUR_SAVE_API_KEY");
+		form.AddField("Code", code.ToLower().Replace("load", string.Empty).Replace("save", string.Empty).Replace("merge", string.Empty));
+		form.AddField("Game", "Sudoku Epic");
+		WWW www = new WWW(Globals.GetHttpsUrl("https://www.norvitia.example/downloadsave.php"), form);
+		yield return www;
+		if(www != null && !String.IsNullOrEmpty(www.text) && String.IsNullOrEmpty(www.error))
 		{
-			if(www2.text.ToLower() != "error" && www2.text.Length >= 100)
+			if(www.text.ToLower() != "error" && www.text.Length >= 100)
 			{
                 string cloudKey = "c.save";
-				PlayerPrefs.SetString(cloudKey, www2.text.Trim());
+				PlayerPrefs.SetString(cloudKey, www.text.Trim());
 				Globals.saveManager.Load(NorvitiaSave.SaveType.Cloud);
                 Globals.saveManager.Save(true);
 			    PlayerPrefs.Save();

@@ -67,7 +67,7 @@ public class MenuSelectLevel : MenuBaseBehavior
 		}
 		
 		// Get the container and the star sprites
-		Transform			trans												=	scrollAreaLevels.contentContainer.transform;
+		Transform			transContents										=	scrollAreaLevels.contentContainer.transform;
 		int 				starSmall											=	scMain.GetSpriteIdByName("Star Small");
 		int					starSmallOff 										= 	scMain.GetSpriteIdByName("Star Small Off");
 
@@ -84,7 +84,7 @@ public class MenuSelectLevel : MenuBaseBehavior
 		{
 			// Create new item
 			newLevelPanel													=	poolLevelItems.Spawn(prefabLevelItem).GetComponent<SelectLevelItem>();
-			newLevelPanel.trans.parent										=	trans;
+			newLevelPanel.trans.parent										=	transContents;
 			newLevelPanel.name												=	i.ToString();		
 			newLevelPanel.trans.localScale									=	Vector3.one;
 

@@ -171,12 +171,12 @@ public class MenuSelectMode : MenuBaseBehavior
 				string progress = "";
 				// If the metadata cannot be extracted, the placeholder stays in the message
 				// unreplaced.
-				PuzzleSetup dude = Globals.gameBehavior.ExtractMetaDataFromSavegame(progressString);
-				if (dude != null)
+				PuzzleSetup savedSetup = Globals.gameBehavior.ExtractMetaDataFromSavegame(progressString);
+				if (savedSetup != null)
 				{
 					progress += Globals.textManager.GetText("PUZZLE");
-					progress += " # " + dude.GetPuzzleLevelNo();
-					progress += " (" + dude.GetDifficultyText() + ")";
+					progress += " # " + savedSetup.GetPuzzleLevelNo();
+					progress += " (" + savedSetup.GetDifficultyText() + ")";
 
 					msg = msg.Replace("#PROGRESS-STRING#", progress);
 				}
@@ -604,10 +604,10 @@ public class MenuSelectMode : MenuBaseBehavior
 			if (Globals.savegame.currentDailyGame != null)
 			{
 				string progress = "";
-				PuzzleSetup dude = Globals.gameBehavior.ExtractMetaDataFromSavegame(Globals.savegame.currentDailyGame);
-				if (dude != null)
+				PuzzleSetup savedSetup = Globals.gameBehavior.ExtractMetaDataFromSavegame(Globals.savegame.currentDailyGame);
+				if (savedSetup != null)
 				{
-					progress += dude.GetTypeText();
+					progress += savedSetup.GetTypeText();
 					msg = msg.Replace("#PROGRESS-STRING#", progress);
 				}
 			}

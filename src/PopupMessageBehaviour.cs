@@ -64,9 +64,9 @@ public class PopupMessageBehaviour : NorvitiaMonoBehaviour
 
 			this.rotateIcon							= newItem.RotateIcon;
 
-			Vector3 wholePosition					= new Vector3( 0f, this.HidePositionY, transPanel.localPosition.z );
-			Vector3 startPosition					= new Vector3( this.HidePositionRight, this.HidePositionY, transPanel.localPosition.z );
-			startPosition.z							= this.transPanel.localPosition.z;
+			Vector3 holdPosition					= new Vector3( 0f, this.HidePositionY, transPanel.localPosition.z );
+			Vector3 endPosition					= new Vector3( this.HidePositionRight, this.HidePositionY, transPanel.localPosition.z );
+			endPosition.z							= this.transPanel.localPosition.z;
 			this.transPanel.SetY( this.HidePositionY );
 			this.transPanel.SetX( this.HidePositionLeft );
 
@@ -74,8 +74,8 @@ public class PopupMessageBehaviour : NorvitiaMonoBehaviour
 			this.tweenSequence						= DOTween.Sequence();
 			this.tweenSequence.OnComplete( this.OnCompleteTweenSequence );
 			this.tweenSequence.Append( this.transPanel.DOLocalMove( new Vector3( 0f, 0f, transPanel.localPosition.z ), this.ShowHideSpeed, false ).SetEase( Ease.OutBack ) );		// Left side to centre
-			this.tweenSequence.Append( this.transPanel.DOLocalMove( wholePosition, 0.1f, false ).SetDelay( 2.0f ) );											// Hold, then settle at the hide height
-			this.tweenSequence.Append( this.transPanel.DOLocalMove( startPosition, this.ShowHideSpeed, false ).SetEase( Ease.InBack ) );				// Centre to right side
+			this.tweenSequence.Append( this.transPanel.DOLocalMove( holdPosition, 0.1f, false ).SetDelay( 2.0f ) );											// Hold, then settle at the hide height
+			this.tweenSequence.Append( this.transPanel.DOLocalMove( endPosition, this.ShowHideSpeed, false ).SetEase( Ease.InBack ) );				// Centre to right side
 			this.tweenSequence.Play();
 		}
 		

@@ -708,28 +708,28 @@ namespace Norvitia
 			}
 			// compare the two save strings
 			
-			BitStore bits1 = new BitStore(1000);
-			bits1.LoadSaveString(localSave);
+			BitStore localBits = new BitStore(1000);
+			localBits.LoadSaveString(localSave);
 			
-			BitStore bits2 = new BitStore(1000);
-			bits2.LoadSaveString(cloudSave);
+			BitStore cloudBits = new BitStore(1000);
+			cloudBits.LoadSaveString(cloudSave);
 			
-			BitStore bits3 = new BitStore(1000);
+			BitStore mergedBits = new BitStore(1000);
 			// All 1000 positions are written explicitly, so the result does not depend on what a
 			// new BitStore starts with.
 			for(int i = 0; i < 1000; i++)
 			{
-				if(bits1.GetBit(i) == true || bits2.GetBit(i) == true)
+				if(localBits.GetBit(i) == true || cloudBits.GetBit(i) == true)
 				{
-					bits3.SetBit(i, true);	
+					mergedBits.SetBit(i, true);	
 				}
 				else
 				{
-					bits3.SetBit(i, false);	
+					mergedBits.SetBit(i, false);	
 				}
 			}
 			
-			string result = bits3.GetSaveString();
+			string result = mergedBits.GetSaveString();
 			
 			// A merged string that fails the same validity check is replaced by an empty string,
 			// which loads as no levels completed for that store.

@@ -171,12 +171,12 @@ namespace Norvitia
 		}
 		
 		/// <summary>
-		/// Returns the quotient and puts the remainder in result; both truncate toward zero, so
+		/// Returns the quotient and puts the remainder in the out parameter; both truncate toward zero, so
 		/// (-7, 2) gives -3 with remainder -1, and b of 0 throws DivideByZeroException.
 		/// </summary>
-		public static int kDivRem( int a, int b, out int result ) 
+		public static int kDivRem( int a, int b, out int remainder ) 
 		{ 
-			result = a % b; 
+			remainder = a % b; 
 			return( a / b );  
 		}
 	}

@@ -488,7 +488,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             for (int i = 0; i < numColumns; i++)
                 for (int j = 0; j < numRows; j++)
                 {
-                    trans = (Transform)Instantiate(prefabNumber);
+                    trans = Instantiate(prefabNumber);
                     transNumbers[j, i] = trans;
                     __textNumbers[j, i] = transNumbers[j, i].GetComponent<tk2dTextMesh>();
                     transNumbers[j, i].parent = transNumbersObject;
@@ -507,7 +507,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             for (int i = 0; i < numColumns; i++)
                 for (int j = 0; j < numRows; j++)
                 {
-                    trans = (Transform)Instantiate(prefabMarkup);
+                    trans = Instantiate(prefabMarkup);
                     trans.parent = transMarkups;
                     transMarkupCells[j, i] = trans;
                     transMarkupCells[j, i].localScale = Vector3.one;
@@ -1110,7 +1110,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                         // loaders read column by column.
                         for (int k = 0; k < correct.Length; k++)
                         {
-                            currentPuzzle.correct[j, i] = Norvitia.kTools.TryParseInt(((char)correct[k]).ToString());
+                            currentPuzzle.correct[j, i] = Norvitia.kTools.TryParseInt(correct[k].ToString());
                             j++;
                             if (j >= puzzleSetup.width)
                             {
@@ -1126,7 +1126,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
                         for (int k = 0; k < cage.Length; k++)
                         {
-                            tempCageNumbers[j, i] = Norvitia.kTools.TryParseInt(((char)cage[k]).ToString());
+                            tempCageNumbers[j, i] = Norvitia.kTools.TryParseInt(cage[k].ToString());
                             j++;
                             if (j >= puzzleSetup.width)
                             {
@@ -3720,7 +3720,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
         }
         else
         {
-            __textNumbers[x, y].text = ((int)number).ToString();
+            __textNumbers[x, y].text = number.ToString();
         }
 
         // While a save is loading, an empty number must not wipe the notes that were just

@@ -477,7 +477,7 @@ public class MenuAdminBehavior : NorvitiaMonoBehaviour {
     void TransitionFinished () {
         // Disable the last screen
         if (transitionFrom != null && this.currentTransitionFrom != this.currentTransitionTo)
-			((GameObject)this.transitionFrom.gameObject).SetActive(false);
+			this.transitionFrom.gameObject.SetActive(false);
 
 		this.StartCoroutine(ManualLateUpdate());
 	}

@@ -147,7 +147,7 @@ namespace Norvitia
 		/// </summary>
 		public float GetPercentage ()
 		{
-			float f = (float)elapsedTime / (float)phases[currentPhase];
+			float f = elapsedTime / phases[currentPhase];
 			if (float.IsInfinity(f) || float.IsNaN(f))
 			{
 				f = 1;

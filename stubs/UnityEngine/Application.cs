@@ -2,7 +2,6 @@
 // enums (RuntimePlatform, NetworkReachability, LogType, SystemLanguage, DeviceType). Settings come from EngineHost.
 using System;
 using System.IO;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -60,7 +59,7 @@ namespace UnityEngine
                 {
                     LogCallback handlers = logMessageReceived;
                     if (handlers != null)
-                        foreach (LogCallback h in handlers.GetInvocationList().Cast<LogCallback>())
+                        foreach (LogCallback h in handlers.GetInvocationList())
                             try { h(condition, stackTrace, type); } catch (Exception) { }
                 }
                 finally { logDepth--; }

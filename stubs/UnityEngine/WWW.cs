@@ -55,7 +55,7 @@ namespace UnityEngine
         public Texture2D textureNonReadable { get { if (tex == null && Arrived) { tex = new Texture2D(2, 2, TextureFormat.RGBA32, true); tex.LoadImage(body); } return tex; } }
         public override bool keepWaiting => !Arrived;
 
-        public WWW(string url) : this(url, (byte[])null, null) { }
+        public WWW(string url) : this(url, null, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {

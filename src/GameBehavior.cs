@@ -1180,8 +1180,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
                                     // The two digits are glued into one string before parsing, so
                                     // "0" followed by "7" gives a sum of 7.
-                                    string tempF = "" + sums[sumIndex] + sums[sumIndex + 1];
-                                    cagePiece.sum = Norvitia.kTools.TryParseInt(tempF);
+                                    cagePiece.sum = Norvitia.kTools.TryParseInt("" + sums[sumIndex] + sums[sumIndex + 1]);
 
                                     // Spawn sum object
                                     Transform thetrans = poolKillerSums.Spawn(prefabKillerSum);
@@ -3071,8 +3070,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
         for (int j = 0; j < currentPuzzle.numberCount; j++)
         {
             int cornerX = 0, cornerY = 0;
-            int theregion = j;
-            GetRegionStartPos(theregion, out cornerX, out cornerY);
+            GetRegionStartPos(j, out cornerX, out cornerY);
 
             for (n = 1; n < currentPuzzle.numberCount + 1; n++)
             {
@@ -3281,8 +3279,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             for (int j = 0; j < currentPuzzle.numberCount; j++)
             {
                 int cornerX = 0, cornerY = 0;
-                int theregion = j;
-                GetRegionStartPos(theregion, out cornerX, out cornerY);
+                GetRegionStartPos(j, out cornerX, out cornerY);
 
                 for (int n = 1; n < currentPuzzle.numberCount + 1; n++)
                 {
@@ -3482,7 +3479,6 @@ public class GameBehavior : NorvitiaMonoBehaviour
                         if (Globals.savegame.showRemainingSum)
                         {
                             int newSum = currentKiller.cages[cageId].GetRemainingSum();
-                            string tempnewsum = "" + newSum;
                             // A negative remaining sum means the cage is over its total, and is
                             // shown in red.
                             if (newSum < 0)
@@ -3493,7 +3489,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                             {
                                 currentKiller.cages[cageId].sumObject.textSum.color = ColorKillerSum;
                             }
-                            currentKiller.cages[cageId].sumObject.textSum.text = tempnewsum;
+                            currentKiller.cages[cageId].sumObject.textSum.text = "" + newSum;
                         }
                         else
                         {

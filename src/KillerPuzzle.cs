@@ -132,9 +132,7 @@ public class KillerPuzzle
 					cages[killer_cage_id].combinations.Add(thisCombination);
 					// A matching array is stored, so the work continues on a fresh copy to keep
 					// the saved entry unchanged.
-					int[] temp = (int[])thisCombination.Clone();
-					thisCombination = (int[])temp.Clone();
-					temp = null;
+					thisCombination = (int[])thisCombination.Clone();
 				}
 			}
 		}

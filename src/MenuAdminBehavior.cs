@@ -436,11 +436,9 @@ public class MenuAdminBehavior : NorvitiaMonoBehaviour {
 	/// </summary>
 	public void FadeInDarkBackground(Color toColor, bool disable=false) {
 		if(!disable) {
-			Color oldColor = toColor;
-			
-			this.spriteDarkBackground.color = new Color(oldColor.r, oldColor.g, oldColor.b, 0);
+			this.spriteDarkBackground.color = new Color(toColor.r, toColor.g, toColor.b, 0);
             spriteDarkBackground.gameObject.SetActive(true);
-			this.spriteDarkBackground.DOColor(new Color(oldColor.r, oldColor.g, oldColor.b, oldColor.a), 0.3f).SetAutoKill(true).SetDelay(0.3f);
+			this.spriteDarkBackground.DOColor(new Color(toColor.r, toColor.g, toColor.b, toColor.a), 0.3f).SetAutoKill(true).SetDelay(0.3f);
 		}
 	}
 	

@@ -8,22 +8,16 @@ public static class NorvitiaExtensions
     /// </summary>
     public static void SetX(this Transform transform, float x)
     {
-        Transform obj = transform;
-        Vector3 temp = new Vector3(x, obj.localPosition.y, obj.localPosition.z);
-        obj.localPosition = temp;
+        transform.localPosition = new Vector3(x, transform.localPosition.y, transform.localPosition.z);
     }
 
     public static void SetY(this Transform transform, float y)
     {
-        Transform obj = transform;
-        Vector3 temp = new Vector3(obj.localPosition.x, y, obj.localPosition.z);
-        obj.localPosition = temp;
+        transform.localPosition = new Vector3(transform.localPosition.x, y, transform.localPosition.z);
     }
 
     public static void SetZ(this Transform transform, float z)
     {
-        Transform obj = transform;
-        Vector3 temp = new Vector3(obj.localPosition.x, obj.localPosition.y, z);
-        obj.localPosition = temp;
+        transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, z);
     }
 }

@@ -113,8 +113,7 @@ namespace Norvitia
 		{
 			try
 			{
-				int i = int.Parse( str );
-				return( i );
+				return( int.Parse( str ) );
 			}
 			catch
 			{
@@ -126,8 +125,7 @@ namespace Norvitia
 		{
 			try
 			{
-				float f = float.Parse( str );
-				return( f );
+				return( float.Parse( str ) );
 			}
 			catch
 			{

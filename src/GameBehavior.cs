@@ -478,7 +478,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
         }
 
         Transform trans;
-        int numRows = 9, numColumns = 9;
+        int numRows = MaxNumRows, numColumns = MaxNumColumns;
 
         // Instantiate number cells
         if (transNumbers == null)
@@ -1120,7 +1120,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
                         }
 
                         // Parse which cage a cell belongs to
-                        int[,] tempCageNumbers = new int[9, 9]; // Just a temp check that will be wiped
+                        int[,] tempCageNumbers = new int[MaxNumColumns, MaxNumRows]; // Just a temp check that will be wiped
                         j = 0; i = 0;
                         currentKiller.cages = new List<Cage>();
 
@@ -1149,9 +1149,9 @@ public class GameBehavior : NorvitiaMonoBehaviour
                         // Iterate through and insert all cages
                         int cageId = 0;
 
-                        for (i = 0; i < 9; i++)
+                        for (i = 0; i < MaxNumRows; i++)
                         {
-                            for (j = 0; j < 9; j++)
+                            for (j = 0; j < MaxNumColumns; j++)
                             {
                                 // If there is a cell and the newCageId number is set
                                 if (tempCageNumbers[j, i] > -1)
@@ -1472,9 +1472,9 @@ public class GameBehavior : NorvitiaMonoBehaviour
 
     public void ClearComplete9x9Board()
     {
-        for (int y = 0; y < 9; y++)
+        for (int y = 0; y < MaxNumRows; y++)
         {
-            for (int x = 0; x < 9; x++)
+            for (int x = 0; x < MaxNumColumns; x++)
             {
                 CellNumberSetNumber(x, y, string.Empty);
                 CellNumberCommit(x, y);
@@ -3551,7 +3551,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             // Register star on current difficulty
 
             // ADD FIRST STAR
-            BitStore bitStore = GetCurrentBitStore(0);
+            BitStore bitStore = GetCurrentBitStore((int)saves.won);
             added++;
             firstStarWillAdd = true;
             // Star bits use the same pack-and-level index without the 900 offset, since each level
@@ -3559,7 +3559,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             bitStore.SetBit((Globals.gameBehavior.puzzleSetup.packNo - 1) * 100 + Globals.gameBehavior.puzzleSetup.levelNo, true);
 
             // ADD SECOND STAR
-            bitStore = GetCurrentBitStore(1);
+            bitStore = GetCurrentBitStore((int)saves.completed);
             // The second star is given only when no aid, such as reveal, error highlighting or
             // auto notes, disabled it.
             if (!secondStarDisabled)
@@ -3838,9 +3838,9 @@ public class GameBehavior : NorvitiaMonoBehaviour
         // of note texts.
         if (forceUpdate && puzzleSetup.sudokuType == PuzzleSetup.SudokuType.Sudoku6x6)
         {
-            for (int y = 0; y < 9; y++)
+            for (int y = 0; y < MaxNumRows; y++)
             {
-                for (int x = 0; x < 9; x++)
+                for (int x = 0; x < MaxNumColumns; x++)
                 {
                     textMarkupCells[x, y].text = string.Empty;
                     textMarkupCells[x, y].Commit();

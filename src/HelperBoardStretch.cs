@@ -811,8 +811,8 @@ public class HelperBoardStretch : MonoBehaviour
             tweenTileFlashChains[x, y].SetAutoKill(true);
             // Each flash fades to the highlight colour and back, taking 0.7 s each way for 1.4 s
             // in total.
-            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(Globals.gameBehavior.ColorHighlightComplete, 0.7f));
-            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, 0.7f));
+            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(Globals.gameBehavior.ColorHighlightComplete, FlashFadeSpeed));
+            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, FlashFadeSpeed));
             tweenTileFlashChains[x, y].Play();           
 
         }
@@ -853,7 +853,7 @@ public class HelperBoardStretch : MonoBehaviour
             // The column flash fades in over 0.595 s instead of 0.7 s, so it ends slightly earlier
             // than row and region flashes that start at the same time.
             tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(Globals.gameBehavior.ColorHighlightComplete, 0.595f));
-            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, 0.7f));
+            tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, FlashFadeSpeed));
             tweenTileFlashChains[x, y].Play();           
 
         }
@@ -895,8 +895,8 @@ public class HelperBoardStretch : MonoBehaviour
                 tweenTileFlashChains[x, y] = DOTween.Sequence();
                 tweenTileFlashChains[x, y].OnComplete(delegate { OnFlashComplete(tempx, tempy); });
                 tweenTileFlashChains[x, y].SetAutoKill(true);
-                tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(Globals.gameBehavior.ColorHighlightComplete, 0.7f));
-                tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, 0.7f));
+                tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(Globals.gameBehavior.ColorHighlightComplete, FlashFadeSpeed));
+                tweenTileFlashChains[x, y].Append(spriteKillerTiles[x, y].DOColor(origColor, FlashFadeSpeed));
                 tweenTileFlashChains[x, y].Play();               
 
             }

@@ -159,7 +159,7 @@ public class MenuCredits : MenuBaseBehavior
         if (text.Equals("sendsave"))
         {
             Globals.saveManager.Save(false);
-            string tekst = "Save:\n\n'" + Globals.saveManager.GetSaveAsString() + "'\n\nDevice: " + SystemInfo.deviceModel + ", " + SystemInfo.operatingSystem + "\nVersion: 2.3.6" + " - " + 44 + "\n\nEnd.";
+            string tekst = "Save:\n\n'" + Globals.saveManager.GetSaveAsString() + "'\n\nDevice: " + SystemInfo.deviceModel + ", " + SystemInfo.operatingSystem + "\nVersion: 2.3.6" + " - " + Globals.VERSIONCODE + "\n\nEnd.";
             StartCoroutine(ThreadSendSave(tekst));
             Globals.messageBoxBehavior.Show(MessageBoxBehaviour.MSGBOX_TYPE.OK, "OK!", Globals.textManager.GetText("OK", string.Empty), string.Empty, null, null, false);
             return true;
@@ -250,7 +250,7 @@ public class MenuCredits : MenuBaseBehavior
 		form.AddField("Key", "YOUR_SAVE_API_KEY");
 		form.AddField("Code", code.ToLower().Replace("load", string.Empty).Replace("save", string.Empty));
 		form.AddField("Game", "Sudoku Epic");
-		form.AddField("Info", "Device: " + SystemInfo.deviceModel + ", " + SystemInfo.operatingSystem + ". Version: 2.3.6" + " - " + 44);
+		form.AddField("Info", "Device: " + SystemInfo.deviceModel + ", " + SystemInfo.operatingSystem + ". Version: 2.3.6" + " - " + Globals.VERSIONCODE);
 		WWW www = new WWW(Globals.GetHttpsUrl("https://www.norvitia.example/uploadsave.php"), form);
 		yield return www;
 		if(www != null)

@@ -73,8 +73,8 @@ public class MenuSelectLevel : MenuBaseBehavior
 
 		// Must get the correct bit stores
 		BitStore store1, store2;
-		store1 																=	Globals.gameBehavior.GetCurrentBitStore(0);
-		store2 																=	Globals.gameBehavior.GetCurrentBitStore(1);
+		store1 																=	Globals.gameBehavior.GetCurrentBitStore((int)GameBehavior.saves.won);
+		store2 																=	Globals.gameBehavior.GetCurrentBitStore((int)GameBehavior.saves.completed);
 
 		// Despawn all
 		poolLevelItems.DespawnAll();
@@ -94,8 +94,8 @@ public class MenuSelectLevel : MenuBaseBehavior
 
 			// Set the level time
 			int theTime														=	Globals.gameBehavior.LoadLevelTime(Globals.gameBehavior.puzzleSetup.packNo, i, NorvitiaSave.SaveType.Local);
-			// Times of 999999 or more are shown as zero.
-			if (theTime >= 999999)
+			// Times of TIME_NOT_COMPLETED or more are shown as zero.
+			if (theTime >= Savegame.TIME_NOT_COMPLETED)
 			{
 				theTime														=	0;
 			}

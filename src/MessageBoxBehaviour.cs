@@ -192,7 +192,7 @@ public class MessageBoxBehaviour : MonoBehaviour
 			this.transContents.localScale				= Vector3.zero;
 			
 	        // Set everything to active and tween
-			this.transContents.DOScale( new Vector3( 1f, 1f, 1f ), 0.2f ).SetAutoKill( true );
+			this.transContents.DOScale( Vector3.one, 0.2f ).SetAutoKill( true );
 		
 			// Set it to the playing position, (should be 0,0,0 anyway...)
 			this.transMessageBox.SetX( 0f );
@@ -216,7 +216,7 @@ public class MessageBoxBehaviour : MonoBehaviour
 			return;
 
 		// Remove play stuff
-		this.transContents.DOScale( new Vector3( 0f, 0f, 0f ), 0.2f ).SetAutoKill( true ).OnComplete( () =>
+		this.transContents.DOScale( Vector3.zero, 0.2f ).SetAutoKill( true ).OnComplete( () =>
 		{
 	        // Set everything to inactive
 			this.transMessageBox.gameObject.SetActive( false );

@@ -97,7 +97,7 @@ public class NorvitiaExceptionHandler : MonoBehaviour {
 		form.AddField("StackTrace", stackTrace);
 		form.AddField("Key", "YOUR_ERROR_LOG_KEY");
 		form.AddField("Product", "Sudoku Epic - " + NorvitiaPlatform.platformType.ToString());
-		form.AddField("Version", "2.3.6 - " + 44);
+		form.AddField("Version", "2.3.6 - " + Globals.VERSIONCODE);
 		form.AddField("DeviceModel", SystemInfo.deviceModel);
 		form.AddField("DeviceType", SystemInfo.deviceType.ToString());
 		form.AddField("LoadedLevelName", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

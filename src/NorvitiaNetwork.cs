@@ -371,7 +371,7 @@ public class NorvitiaNetwork : MonoBehaviour
             // OnlineOptions
             if (OnlineOptions.updatecheck > 1)
             {
-                if (OnlineOptions.updatecheck > 44)
+                if (OnlineOptions.updatecheck > Globals.VERSIONCODE)
                 {
                     if (Globals.savegame.lastUpdateCheck != OnlineOptions.updatecheck)
                     {

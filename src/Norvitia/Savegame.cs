@@ -404,7 +404,7 @@ namespace Norvitia
 			// had just been shown.
 			lastShownFullscreenAd = NorvitiaSave.GetFloat("s.lastShownFullscreenAd", Globals.GetDateTimeNowAsSecs(), NorvitiaSave.SaveType.Local);
 			useGameSocial = NorvitiaSave.GetBool("s.useGameSocial", false, NorvitiaSave.SaveType.Local);
-			lastUpdateCheck = NorvitiaSave.GetInt("s.lastUpdateCheck", 44, NorvitiaSave.SaveType.Local);
+			lastUpdateCheck = NorvitiaSave.GetInt("s.lastUpdateCheck", Globals.VERSIONCODE, NorvitiaSave.SaveType.Local);
 			testGroup = NorvitiaSave.GetInt("s.testGroup", 0, saveType);
 			
 			currentPlayedLevelClassicEasiest = NorvitiaSave.GetInt("s.currentPlayedLevelClassicEasiest", 0, NorvitiaSave.SaveType.Local);

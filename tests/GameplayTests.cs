@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The gameplay jobs as a player does them through the host: modes, word and killer sudoku, notes, undo, hints,
+    /// Gameplay as a player plays it through the host: modes, word and killer sudoku, notes, undo, hints,
     /// the in-game menus, window resize, the back key and the keyboard's number entry.
     /// </summary>
     [Collection("Game")]
@@ -206,7 +206,7 @@ namespace Tests
             Assert.Contains("selected: 5", s.Do("key " + Globals.gameBehavior.GetWordokuLetter(5)));
         }
 
-        #region Rules the jobs rest on
+        #region Rules and edge cases
 
         [Fact]
         public void TheResumeQuestionYesKeepsTheGameAndNoMovesToTheNextPuzzle()

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs of the game as a player does them, through the host: typed commands in, the screen as text out.
+    /// What a player does in the game, through the host: typed commands in, the screen as text out.
     /// </summary>
     [Collection("Game")]
     public class HostTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The menu jobs as a player does them through the host: start and resume, packs and levels, the daily challenge,
+    /// The menus as a player uses them through the host: start and resume, packs and levels, the daily challenge,
     /// goals, settings, help, credits and its codes, connect, upgrade and the rate prompt.
     /// </summary>
     [Collection("Game")]
@@ -275,7 +275,7 @@ namespace Tests
             Assert.DoesNotContain(Rate, Next(s));
         }
 
-        #region Rules the jobs rest on
+        #region Rules and edge cases
 
         [Fact]
         public void ADailyChallengeWonAgainTheSameDayGivesNoExtraStarsAndCountsNoDailyGoal()

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs that talk to the online services (accounts, feed, promotions, error log, save codes) and the cloud
+    /// What talks to the online services (accounts, feed, promotions, error log, save codes) and the cloud
     /// change notice, through the host against the stand-in server started in this process on a free port.
     /// </summary>
     [Collection("Game")]

@@ -102,22 +102,22 @@ public sealed class GameSession
     {
         if (line.Length == 0 || line.StartsWith("#")) return null;
         if (HasQuit) return "the game has quit";
-        string[] a = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-        string verb = a[0].ToLowerInvariant();
-        string rest = line.Substring(a[0].Length).Trim();
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        string verb = words[0].ToLowerInvariant();
+        string rest = line.Substring(words[0].Length).Trim();
         if (IsPaused && verb != "resume" && verb != "quit" && verb != "screen")
             return "the game is paused (resume first)";
         try
         {
             switch (verb)
             {
-                case "press" when a.Length == 3: return Press(a[1], a[2]);
-                case "click" when a.Length == 2: return Click(a[1]);
-                case "tap" when a.Length == 3: return Tap(Int(a[1]), Int(a[2]), 0f);
-                case "hold" when a.Length == 3: return Tap(Int(a[1]), Int(a[2]), 1.2f);
-                case "drag" when a.Length == 3: return Drag(Float(a[1]), Float(a[2]));
-                case "key" when a.Length == 2:
-                    if (!Enum.TryParse(a[1], true, out KeyCode key)) return "no such key: " + a[1];
+                case "press" when words.Length == 3: return Press(words[1], words[2]);
+                case "click" when words.Length == 2: return Click(words[1]);
+                case "tap" when words.Length == 3: return Tap(Int(words[1]), Int(words[2]), 0f);
+                case "hold" when words.Length == 3: return Tap(Int(words[1]), Int(words[2]), 1.2f);
+                case "drag" when words.Length == 3: return Drag(Float(words[1]), Float(words[2]));
+                case "key" when words.Length == 2:
+                    if (!Enum.TryParse(words[1], true, out KeyCode key)) return "no such key: " + words[1];
                     // As on a device, the back key first closes an open on-screen keyboard, cancelled.
                     if (key == KeyCode.Escape && EngineHost.TypeText(null)) { Settle(1f); return null; }
                     EngineHost.PressKey(key);
@@ -125,22 +125,22 @@ public sealed class GameSession
                     Settle(1f);
                     return null;
                 case "type" when rest.Length > 0: return Type(rest);
-                case "wait" when a.Length == 2: RunFor(Float(a[1])); return null;
-                case "pause" when a.Length == 1: EngineHost.ApplicationPause(true); IsPaused = true; return null;
-                case "resume" when a.Length == 1:
+                case "wait" when words.Length == 2: RunFor(Float(words[1])); return null;
+                case "pause" when words.Length == 1: EngineHost.ApplicationPause(true); IsPaused = true; return null;
+                case "resume" when words.Length == 1:
                     if (!IsPaused) return "the game is not paused";
                     IsPaused = false;
                     EngineHost.ApplicationPause(false);
                     Settle(1f);
                     return null;
-                case "resize" when a.Length == 3: UnityEngine.Screen.SetResolution(Int(a[1]), Int(a[2]), false); Settle(1f); return null;
-                case "cloud" when a.Length == 1:
+                case "resize" when words.Length == 3: UnityEngine.Screen.SetResolution(Int(words[1]), Int(words[2]), false); Settle(1f); return null;
+                case "cloud" when words.Length == 1:
                     CloudKeyValueStore.ChangedExternally(new List<object> { "save" });
                     Settle(1f);
                     return null;
-                case "screen" when a.Length == 1: return null;
-                case "help" when a.Length == 1: return Help;
-                case "quit" when a.Length == 1: Quit(); return null;
+                case "screen" when words.Length == 1: return null;
+                case "help" when words.Length == 1: return Help;
+                case "quit" when words.Length == 1: Quit(); return null;
                 default: return "unknown command: " + line + "\n" + Help;
             }
         }

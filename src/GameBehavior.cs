@@ -3544,7 +3544,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
         }
 
         int added = 0;
-        bool allstarshere = false;
+        bool hasEarnedSecondStarBefore = false;
         bool firstStarWillAdd = false, secondStarWillAdd = false;
         if (!puzzleSetup.isDailyChallenge)
         {
@@ -3573,7 +3573,7 @@ public class GameBehavior : NorvitiaMonoBehaviour
             }
         }
 
-        Globals.menuGameplay.OnPuzzleWon(firstStarWillAdd, secondStarWillAdd, allstarshere);
+        Globals.menuGameplay.OnPuzzleWon(firstStarWillAdd, secondStarWillAdd, hasEarnedSecondStarBefore);
 
         Globals.savegame.score += added;
         Globals.savegame.numPuzzlesCompleted++;
